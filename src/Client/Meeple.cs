@@ -1,0 +1,6 @@
+namespace Ralvitra.Client
+{
+    public class Meeple : Element
+    {
+    }
+}

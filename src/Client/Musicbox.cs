@@ -1,0 +1,10 @@
+namespace Ralvitra.Client
+{
+    public class Musicbox : Element
+    {
+        public Musicbox()
+            : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Ralvitra.Services.Model
+{
+    public enum UserSkillType
+    {
+        Any = 0,
+        Newbie = 100,
+        KnowRules = 200,
+        Expert = 300
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+using Ralvitra.Services.Model;
+
+namespace Ralvitra.Services.Model
+{
+    /// <summary>
+    /// Rounds vector components before they are written into saved state, so small float noise does
+    /// not change the stored text.
+    /// </summary>
+    public static class Vector2Extension
+    {
+        private static float OptimizeAccuracy(float source, int accuracy)
+        {
+            return (float) Math.Round(source, accuracy, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// A null vector stays null. The accuracy is clamped to 0..15 because Math.Round throws
+        /// outside that range. Example: 1.23456 with the default of 3 becomes 1.235, since
+        /// midpoints round away from zero.
+        /// </summary>
+        public static Vector2 OptimizeAccuracy(this Vector2 source, int accuracy = 3)
+        {
+            if (source == null) return null;
+            if (accuracy < 0) accuracy = 0;
+            if (accuracy > 15) accuracy = 15;
+            return new Vector2(OptimizeAccuracy(source.X, accuracy), OptimizeAccuracy(source.Y, accuracy));
+        }
+    }
+
+    public static class Vector3Extension
+    {
+        private static float OptimizeAccuracy(float source, int accuracy)
+        {
+            return (float)Math.Round(source, accuracy, MidpointRounding.AwayFromZero);
+        }
+
+        /// <summary>
+        /// Same rounding and clamping as the Vector2 version, applied to X, Y and Z.
+        /// </summary>
+        public static Vector3 OptimizeAccuracy(this Vector3 source, int accuracy = 3)
+        {
+            if (source == null) return null;
+            if (accuracy < 0) accuracy = 0;
+            if (accuracy > 15) accuracy = 15;
+            return new Vector3(OptimizeAccuracy(source.X, accuracy), OptimizeAccuracy(source.Y, accuracy), OptimizeAccuracy(source.Z, accuracy));
+        }
+    }
+}

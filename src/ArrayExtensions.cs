@@ -71,7 +71,7 @@ namespace Ralvitra
         /// <param name="a1">First array</param>
         /// <param name="a2">Second array</param>
         /// <returns></returns>
-        public static bool ArraysEqual<T>(T[] a1, T[] a2) where T : IComparable
+        public static bool ArraysEqual<T>(this T[] a1, T[] a2) where T : IComparable
         {
             if (ReferenceEquals(a1, a2))
                 return true;

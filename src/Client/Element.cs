@@ -1,7 +1,7 @@
 using System;
 using Ralvitra.Services.Model;
 using Ralvitra.Client.Actions;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using GameElementType = Ralvitra.Services.Model.GameElements.GameElementType;
 using System.Diagnostics;
 

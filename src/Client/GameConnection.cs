@@ -1,6 +1,6 @@
 using System;
 using System.Collections;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Photon;
 
 namespace Ralvitra.Client

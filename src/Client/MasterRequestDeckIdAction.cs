@@ -90,13 +90,13 @@ namespace Ralvitra.Client
         }
 
         /// <summary>
-        /// Writes the accepted id into the payload under ElementId before sending, so receivers get
-        /// the persistent id.
+        /// Writes the accepted id into the payload under CallerId before sending, so receivers get
+        /// the persistent id beside the temporary one.
         /// </summary>
         void NotifyDeckAccepted(int validId)
         {
             this._persistantId = validId;
-            this._data[(byte)ElementProperty.ElementId] = validId;
+            this._data[(byte)NotificationParameterCode.CallerId] = validId;
 
             MasterCreateDeckNotification.Instance.SendMasterResponse(this._model, this._player, this._data, true);
         }

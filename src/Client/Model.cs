@@ -2022,7 +2022,7 @@ namespace Ralvitra.Client {
 
             var usedColors = seats.Select(s => s.Color).ToList();
             var availableColors = Enum.GetValues(typeof(SeatColor)).Cast<SeatColor>();
-            var colors = availableColors.Where(c => !usedColors.Contains(c) && c != SeatColor.Grey).ToArray();
+            var colors = availableColors.Where(c => !usedColors.Contains(c) && c != SeatColor.Unknown).ToArray();
             var color = colors[0];
             var position = seats.Max(s => s.PositionNo) + 1;
 
@@ -3556,7 +3556,7 @@ namespace Ralvitra.Client {
                 }
 
                 SwapDeckId();
-                ProcessSeatElements(Elements.Where(e => e.State.Seat != null).ToArray());
+                ProcessSeatElements(_elementsInDeck.Where(e => e.State.Seat != null).ToArray());
 
                 EventManager.Instance.Queue(new Events.DeckValidatedEvent(_deck, _model.CurrentPlayer, _temporaryId));
             }
@@ -3565,7 +3565,7 @@ namespace Ralvitra.Client {
             /// </summary>
             private void SwapDeckId() {
                 _deck.Id = _validId;
-                foreach (var element in Elements) {
+                foreach (var element in _elementsInDeck) {
                     element.State.DeckId = _validId;
                     element.State.Seat = null;
                 }

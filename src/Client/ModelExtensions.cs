@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Messages;
-using Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Actions;
-using Ralvitra.Services.Interface;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
 

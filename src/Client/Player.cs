@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Ralvitra.Client.Actions;
 using Ralvitra.Services.Model;
+using DemoZone = Ralvitra.Services.Model.DemoZone;
 
 namespace Ralvitra.Client
 {
@@ -129,8 +130,8 @@ namespace Ralvitra.Client
 			get
             {
                 Seat seat = Seat;
-				// Observers have no seat and report SeatColor.Undefined.
-				return seat != null ? seat.Color : SeatColor.Undefined;
+				// Observers have no seat and report SeatColor.Unknown.
+				return seat != null ? seat.Color : SeatColor.Unknown;
 			}
 		}
 
@@ -473,7 +474,7 @@ namespace Ralvitra.Client
 			// Free colors are those not used by an occupied seat, leaving out Undefined; e.g. with
 			// 8 real colors and 3 taken, 5 remain.
 			var takenColors = _model.Seats.Where(s => s.HasPlayer()).Select(e => e.Color).ToArray();
-			var vacantColors = Enum.GetValues(typeof(SeatColor)).Cast<SeatColor>().Where(value => value != SeatColor.Undefined).Except(takenColors).ToArray();
+			var vacantColors = Enum.GetValues(typeof(SeatColor)).Cast<SeatColor>().Where(value => value != SeatColor.Unknown).Except(takenColors).ToArray();
 			// True when any seat is empty or any color is unused by an occupied seat.
 			bool haveVacantColors = haveFreeColors || vacantColors.Length >= 1;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ralvitra.Client.Actions;
-using Ralvitra.Client.Actions.Extended;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client

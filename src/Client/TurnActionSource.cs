@@ -7,6 +7,7 @@ namespace Ralvitra.Client
         /// </summary>
         Unknown = 0,
         Initialization =  1,
-        Player = 2
+        Player = 2,
+        ServerAction = 3
     }
 }

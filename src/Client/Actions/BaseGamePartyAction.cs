@@ -58,6 +58,8 @@ namespace Ralvitra.Client.Actions
             public DateTime StatusModificationTimeUtc { get; set; }
 
             public Ralvitra.Services.Model.GamePartyScore[] Scores { get; set; }
+
+            public TurnbasedStateInfo TurnbasedStateInfo { get; set; }
         }
 
         #endregion

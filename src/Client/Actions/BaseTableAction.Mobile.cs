@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using Ralvitra.Services.Model;
+using Ralvitra.Services.Model.GameElements;
 
 namespace Ralvitra.Client.Actions
 {

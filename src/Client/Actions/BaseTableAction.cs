@@ -4,6 +4,7 @@ using System.Linq;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
+using GameElements = Ralvitra.Services.Model.GameElements;
 
 namespace Ralvitra.Client.Actions
 {
@@ -216,7 +217,7 @@ namespace Ralvitra.Client.Actions
                                                                         if (elementsBehaviour.TryGetValue(a.Manifest.PublicElementId, out behaviourInfo) 
                                                                             && behaviourInfo != null)
                                                                             a.Behaviour = behaviourInfo;
-                                                                    }) as Model.ContainerBase;
+                                                                    }) as ContainerBase;
                         if (resultContainer != null && resultContainer.ContainerState != null && resultContainer.ContainerState.Elements != null)
                         {
                             // Content ids that no longer resolve to an element are dropped, e.g. 5

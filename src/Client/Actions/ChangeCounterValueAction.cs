@@ -1,8 +1,9 @@
 using System;
 using Ralvitra.Services.Model;
+using GameElements = Ralvitra.Services.Model.GameElements;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Actions
 {

@@ -2,8 +2,8 @@ using System;
 using System.Linq;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Model;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Actions

@@ -1,6 +1,5 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Model;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Actions
@@ -12,7 +11,7 @@ namespace Ralvitra.Client.Actions
     {
         private readonly GamePartyScore[] _scores;
 
-        public ConfirmFinishGamePartyAction(Model.Model model, long tableId, GamePartyScore[] scores)
+        public ConfirmFinishGamePartyAction(Model model, long tableId, GamePartyScore[] scores = null)
             : base(model, tableId, ActionType.ConfirmFinishGame)
         {
             _scores = scores;

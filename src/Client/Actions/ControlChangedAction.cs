@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 
 namespace Ralvitra.Client.Actions

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
@@ -110,7 +110,7 @@ namespace Ralvitra.Client.Actions
 		private void ElementsTransfer_OnError(object sender, EventArgs e)
 		{
 			IWebClient client = (IWebClient)sender;
-			ApiError error = client.Error;
+			var error = client.Error;
 			Config.Instance.Log.Error( string.Format("Failed to transfer elements to seat. From Seat: {0} to Seat {1}. Elements {2}",
 					_fromSeat.PositionNo, _targetSeat.PositionNo, String.Join( ",", _elementsToTransfer.Select(el => el.Manifest.ElementName).ToArray())), error);
 		}

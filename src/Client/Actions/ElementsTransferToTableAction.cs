@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 
 namespace Ralvitra.Client.Actions

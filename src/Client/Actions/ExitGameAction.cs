@@ -1,5 +1,5 @@
 using System;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Actions
 {

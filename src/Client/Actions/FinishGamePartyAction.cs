@@ -1,7 +1,7 @@
 using System;
 
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Actions
@@ -25,7 +25,7 @@ namespace Ralvitra.Client.Actions
 			{
 				// The status is changed only when the setup has a finish mode; the request is sent
 				// either way.
-				if (_model.Setup != null && _model.Setup.FinishMode != FinishMode.None && _model.CurrentGame != null && _model.CurrentGame.CurrentParty != null)
+				if (_model.Setup != null && _model.Setup.FinishMode != GameFinishMode.None && _model.CurrentGame != null && _model.CurrentGame.CurrentParty != null)
 				{
 					// Previous status is kept so the error handler can restore it.
 					_prevStatus = _model.CurrentGame.CurrentParty.Status;

@@ -1,7 +1,7 @@
 using System;
 
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
@@ -102,7 +102,7 @@ namespace Ralvitra.Client.Actions
 		{
 			IWebClient client = (IWebClient)sender;
 
-			ApiError error = client.Error;
+			var error = client.Error;
 			Config.Instance.Log.Error(string.Format("Failed to flip element. Element: '{0}'", _element.Id), error);
 
 			// Skips the rollback when the face was already changed back, avoiding a second event.

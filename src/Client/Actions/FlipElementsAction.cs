@@ -1,7 +1,7 @@
 using System;
 
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
@@ -122,7 +122,7 @@ namespace Ralvitra.Client.Actions
 		{
 			IWebClient client = (IWebClient)sender;
 
-			ApiError error = client.Error;
+			var error = client.Error;
 			Config.Instance.Log.Error(string.Format("Failed to flip elements. Total: '{0}'", _elements.Length), error);
 
 			for (int i = Math.Min(_elements.Length, _prevBottomFaces.Length) - 1; i >= 0; i--)

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Ralvitra.Services.Model;
+using DemoZone = Ralvitra.Services.Model.DemoZone;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Client.Notifications;
 using Model = Ralvitra.Client.Model;

@@ -1,10 +1,7 @@
 using System;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Client.Scenes;
-using Ralvitra.Client.Utils;
 using Ralvitra.Services.Model;
-using UnityEngine;
 
 namespace Ralvitra.Client.Actions
 {

@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Client.Scenes;
-using Ralvitra.Client.Utils;
 using Ralvitra.Services.Model;
-using UnityEngine;
 
 namespace Ralvitra.Client.Actions
 {

@@ -1,11 +1,8 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Client.Scenes;
-using Ralvitra.Client.Utils;
 using Ralvitra.Services.Model;
-using UnityEngine;
 
 namespace Ralvitra.Client.Actions
 {

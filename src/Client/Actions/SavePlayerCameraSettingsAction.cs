@@ -1,6 +1,7 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
 using Ralvitra.Services;
 using Ralvitra.Services.Model;
 

@@ -1,6 +1,7 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Actions
@@ -37,7 +38,7 @@ namespace Ralvitra.Client.Actions
 			// The local value is set before the call and is not rolled back on error.
 			_seat.DefaultCamera = _settings;
 
-            var webCall = _seat.Model.Setup.PublicId.SaveSeatCameraSettings(_seat.Color, _seat.DefaultCamera.ToJson());
+            var webCall = ((long)_seat.Model.Setup.PublicId).SaveSeatCameraSettings(_seat.Color, _seat.DefaultCamera.ToJson());
             webCall.OnComplete += SaveSeatCameraSettings_OnComplete;
             webCall.OnError += SaveSeatCameraSettings_OnError;
             webCall.Execute();

@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Actions
@@ -81,7 +82,7 @@ namespace Ralvitra.Client.Actions
                     Config.Instance.Log.DebugFormat("Save seat {0}, position {1}", seatState.Color, seatState.Position);
                 }
 
-                var webCall = _model.Setup.PublicId.SaveSetup(new ApiExtension.SetupSettings()
+                var webCall = ((long)_model.Setup.PublicId).SaveSetup(new ApiExtension.SetupSettings()
                 {
                     AllowDecks = _model.Setup.AllowDecks,
                     AllowHand = _model.Setup.AllowHand
@@ -101,7 +102,7 @@ namespace Ralvitra.Client.Actions
 			
 			// One handler serves both saving and publishing, and the notification is chosen from
 			// the Publish flag.
-			EventManager.Instance.Queue(new SystemNotificationEvent(Publish ? SystemNotificationCode.SetupPublished : SystemNotificationCode.SetupSaved));
+			EventManager.Instance.Queue(new SystemNotificationEvent(Publish ? SystemNotificationCode.SetupSavedAndPublished : SystemNotificationCode.SetupSaved));
 		}
 
 		private void SaveSetup_OnError(object sender, EventArgs e)

@@ -1,5 +1,5 @@
 using System;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 

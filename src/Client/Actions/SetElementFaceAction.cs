@@ -1,6 +1,6 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 

@@ -1,5 +1,5 @@
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 
 namespace Ralvitra.Client.Actions

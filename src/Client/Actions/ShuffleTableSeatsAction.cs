@@ -1,6 +1,5 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Actions

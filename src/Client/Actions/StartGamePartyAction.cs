@@ -1,7 +1,7 @@
 using System;
 using Ralvitra.Client.Extensions;
-using Ralvitra.Client.Functors;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 

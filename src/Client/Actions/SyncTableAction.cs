@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Ralvitra.Client.Model.Events;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Services.Model;
 

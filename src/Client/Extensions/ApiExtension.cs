@@ -104,7 +104,7 @@ namespace Ralvitra.Client.Extensions
             public string Platform { get; set; }
         }
 
-        internal static IWebClient PlayerById(long playerId, object tag = null)
+        internal static IWebClient PlayerById(this long playerId, object tag = null)
         {
             return WebClientFactory.Instance.Get(Config.Instance.ApiUrl + "users/" + playerId,
                 tag); 
@@ -196,14 +196,14 @@ namespace Ralvitra.Client.Extensions
                 tag);
         }
 
-        internal static IWebClient PauseGameParty(long tableId, object tag = null)
+        internal static IWebClient PauseGameParty(this long tableId, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/party/current/pause",
                 null,
                 tag);
         }
 
-        internal static IWebClient FinishGameParty(long tableId, object tag = null)
+        internal static IWebClient FinishGameParty(this long tableId, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/party/current/finish",                
                 null,
@@ -213,7 +213,7 @@ namespace Ralvitra.Client.Extensions
         /// <summary>
         /// Scores are sent as an array under a field named Scores.
         /// </summary>
-        public static IWebClient ConfirmFinishGameParty(long tableId, GamePartyScore[] scores, object tag = null)
+        public static IWebClient ConfirmFinishGameParty(this long tableId, GamePartyScore[] scores, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/party/current/finish/confirm",
                 new { Scores = scores },
@@ -277,7 +277,7 @@ namespace Ralvitra.Client.Extensions
             return UpdateGamePartyElements(tableId, new ElementPartyState[] { state }, tag);
         }
 
-        internal static IWebClient UpdateGamePartyElements(long tableId, ElementPartyState[] states, object tag = null)
+        internal static IWebClient UpdateGamePartyElements(this long tableId, ElementPartyState[] states, object tag = null)
         {            
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/party/current/state/update",
                 new { States = states },
@@ -293,7 +293,7 @@ namespace Ralvitra.Client.Extensions
         /// <summary>
         /// The whole setup goes in one body, and Publish false keeps the save unpublished.
         /// </summary>
-        internal static IWebClient SaveSetup(long setupPublicId, SetupSettings settings, ElementSetupState[] elements, SeatState[] seats, string zeroCamera, bool publish = false, object tag = null)
+        internal static IWebClient SaveSetup(this long setupPublicId, SetupSettings settings, ElementSetupState[] elements, SeatState[] seats, string zeroCamera, bool publish = false, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "setups/" + setupPublicId + "/save",
                 new { Settings = settings, Elements = elements, Seats = seats, Publish = publish, ZeroCamera = zeroCamera },
@@ -330,7 +330,7 @@ namespace Ralvitra.Client.Extensions
                                                   new { Achievements = achievements });
         }
 
-        internal static IWebClient JoinSeat(long tableId, int position, object tag = null)
+        internal static IWebClient JoinSeat(this long tableId, int position, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/seat/" + position + "/join",
                 null,
@@ -351,14 +351,14 @@ namespace Ralvitra.Client.Extensions
                 tag);
         }
 
-        internal static IWebClient ShuffleTableSeats(long tableId, object tag = null)
+        internal static IWebClient ShuffleTableSeats(this long tableId, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/seats/shuffle",
                 null,
                 tag);
         }
 
-        internal static IWebClient ShuffleTablePlayers(long tableId, object tag = null)
+        internal static IWebClient ShuffleTablePlayers(this long tableId, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/players/shuffle",
                 null,
@@ -373,7 +373,7 @@ namespace Ralvitra.Client.Extensions
             return null;
         }
 
-        internal static IWebClient LeaveSeat(long tableId, int position, ModelMode mode, object tag = null)
+        internal static IWebClient LeaveSeat(this long tableId, int position, ModelMode mode, object tag = null)
         {
             // The mode enum is sent by name in the query string.
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/seat/" + position + "/leave?mode=" + mode,
@@ -415,7 +415,7 @@ namespace Ralvitra.Client.Extensions
                 false);
         }
 
-        public static IWebClient SaveSeatCameraSettings(long setupPublicId, SeatColor seatColor, string cameraSettings, object tag = null)
+        public static IWebClient SaveSeatCameraSettings(this long setupPublicId, SeatColor seatColor, string cameraSettings, object tag = null)
         {
             // The seat colour is sent as its number, so Red becomes 2 in the path.
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "setups/" + setupPublicId + "/seat/" + (int)seatColor + "/camera/save",
@@ -423,7 +423,7 @@ namespace Ralvitra.Client.Extensions
                 tag);
         }
 
-        public static IWebClient SavePlayerCameraSettings(long tableId, string settings, object tag = null)
+        public static IWebClient SavePlayerCameraSettings(this long tableId, string settings, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/players/current/cameras/save",
                 new { CameraSettings = settings },
@@ -437,7 +437,7 @@ namespace Ralvitra.Client.Extensions
                 tag);
         }
 
-        internal static IWebClient SendChatNotificationUserEntered(long tableId, string user, object tag = null)
+        internal static IWebClient SendChatNotificationUserEntered(this long tableId, string user, object tag = null)
         {
             // The table id goes both in the path and in the body.
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/notifications/userenteredgame",
@@ -452,7 +452,7 @@ namespace Ralvitra.Client.Extensions
                 tag);
         }
 
-        internal static IWebClient SendChatMessage(long tableId, SeatColor color, string message, object tag = null)
+        internal static IWebClient SendChatMessage(this long tableId, SeatColor color, string message, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/messages",
                 new { TableId = tableId, Color = color, Message = message },
@@ -476,13 +476,13 @@ namespace Ralvitra.Client.Extensions
             public ChatEntryType EntryType { get; set; }
         }
 
-        internal static IWebClient LoadChatLog(long tableId, object tag = null)
+        internal static IWebClient LoadChatLog(this long tableId, object tag = null)
         {
             return WebClientFactory.Instance.Get(Config.Instance.ApiUrl + "tables/" + tableId + "/messages",
                                                  tag);
         }
 
-        internal static IWebClient ChangeSeatColor(long tableId, int seatPosition, SeatColor color, object tag = null)
+        internal static IWebClient ChangeSeatColor(this long tableId, int seatPosition, SeatColor color, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/seat/" + seatPosition + "/color",
                 new { Color = color },
@@ -509,7 +509,7 @@ namespace Ralvitra.Client.Extensions
                 tag);
         }
 
-        internal static IWebClient TurnbasedSetTurn(long tableId, SeatColor playerColor, object tag = null)
+        internal static IWebClient TurnbasedSetTurn(this long tableId, SeatColor playerColor, object tag = null)
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "tables/" + tableId + "/party/current/turn",
                 new { PlayerColor = playerColor },

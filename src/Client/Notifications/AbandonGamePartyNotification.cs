@@ -1,6 +1,5 @@
 using System.Collections;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
 
@@ -18,7 +17,7 @@ namespace Ralvitra.Client.Notifications
 		/// Ignored unless a content id is loaded; the event is queued rather than raised, so it is
 		/// handled later.
 		/// </summary>
-		public void Handle(Model.Model model, Player player, IDictionary data)
+		public void Handle(Model model, Player player, IDictionary data)
 		{
 			if (model == null || !model.ContentId.HasValue)
 				return;
@@ -27,7 +26,7 @@ namespace Ralvitra.Client.Notifications
 		}
 
 
-		public void Notify(Model.Model model)
+		public void Notify(Model model)
 		{
 			if (model == null)
 				return;

@@ -3,7 +3,6 @@ using System.Collections;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
 
-using Ralvitra.Client.Model;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -13,7 +12,7 @@ namespace Ralvitra.Client.Notifications
 
 		private AddElementNotification() { }
 
-		public void Handle(Model.Model model, Player player, IDictionary data)
+		public void Handle(Model model, Player player, IDictionary data)
 		{
 			if (model == null || player == null)
 				return;

@@ -1,6 +1,5 @@
 using System.Collections;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -10,7 +9,7 @@ namespace Ralvitra.Client.Notifications
 
 		private ChangeElementVisibilityNotification() { }
 
-		public void Handle(Model.Model model, Player player, IDictionary data)
+		public void Handle(Model model, Player player, IDictionary data)
 		{
 			if (model == null || player == null)
 				return;

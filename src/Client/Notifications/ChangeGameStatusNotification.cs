@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
 
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications
@@ -19,7 +18,7 @@ namespace Ralvitra.Client.Notifications
 
 		private ChangeGameStatusNotification() { }
 
-		public void Handle(Model.Model model, Player player, IDictionary data)
+		public void Handle(Model model, Player player, IDictionary data)
 		{
 			if (model == null || player == null)
 				return;
@@ -99,7 +98,7 @@ namespace Ralvitra.Client.Notifications
 			EventManager.Instance.Queue(new GameStatusChangedEvent(model.CurrentGame, fromPlayer));
 		}
 
-        public void Notify(Model.Model model, GamePartyStatus oldStatus, GamePartyStatus newStatus, DateTime modificationTime, long pauseTime = 0)
+        public void Notify(Model model, GamePartyStatus oldStatus, GamePartyStatus newStatus, DateTime modificationTime, long pauseTime = 0)
 		{
 			if (model == null || model.Connection == null || model.CurrentPlayer == null)
 				return;
@@ -141,14 +140,14 @@ namespace Ralvitra.Client.Notifications
 					break;
 			}
 
-			Model.Model.SystemNotificationCode? notify;
+			Model.SystemNotificationCode? notify;
 
 			if (isStarted)
-				notify = Model.Model.SystemNotificationCode.GameStarted;
+				notify = Model.SystemNotificationCode.GameStarted;
 			else if (oldStatus == GamePartyStatus.Playing && newStatus == GamePartyStatus.Frozen)
-				notify = Model.Model.SystemNotificationCode.GamePaused;
+				notify = Model.SystemNotificationCode.GamePaused;
 			else if ((oldStatus == GamePartyStatus.Frozen || oldStatus == GamePartyStatus.Scoring) && newStatus == GamePartyStatus.Playing)
-				notify = Model.Model.SystemNotificationCode.GameResumed;
+				notify = Model.SystemNotificationCode.GameResumed;
 			else return;
 
 			EventManager.Instance.Queue(new SystemNotificationEvent(notify.Value, player, modificationTime));

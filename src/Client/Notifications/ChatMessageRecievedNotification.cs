@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications
@@ -12,7 +12,7 @@ namespace Ralvitra.Client.Notifications
 
 		private ChatMessageRecievedNotification() { }
 
-		public void Handle(Model.Model model, Player player, IDictionary data)
+		public void Handle(Model model, Player player, IDictionary data)
 		{
 			if (model == null || player == null)
 				return;

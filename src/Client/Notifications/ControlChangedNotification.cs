@@ -1,6 +1,5 @@
 using System.Collections;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using System.Linq;
 using Ralvitra.Services.Model;
 
@@ -12,7 +11,7 @@ namespace Ralvitra.Client.Notifications
 
 		private ControlChangedNotification() { }
 
-		public void Handle(Model.Model model, Player player, IDictionary data)
+		public void Handle(Model model, Player player, IDictionary data)
 		{
 			if (model == null || player == null)
 				return;
@@ -51,7 +50,7 @@ namespace Ralvitra.Client.Notifications
 			if (elements == null || elements.Length == 0)
 				return;
 
-			var model = Model.Model.Instance;
+			var model = Model.Instance;
 			if(model == null || model.Connection == null)
 				return;
 

@@ -1,6 +1,5 @@
 using System.Collections;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -15,7 +14,7 @@ namespace Ralvitra.Client.Notifications
 
 		private CounterValueChangeNotification() { }
 
-		protected override void OnNotificationAccepted(Model.Model model, Player player, IDictionary data)
+		protected override void OnNotificationAccepted(Model model, Player player, IDictionary data)
 		{
 			if (model == null || player == null)
 				return;

@@ -1,5 +1,4 @@
 using System.Linq;
-using Ralvitra.Model.Events;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
 

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Linq;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications

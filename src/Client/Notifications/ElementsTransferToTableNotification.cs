@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 using Ralvitra.Services.Model.GameElements;
 

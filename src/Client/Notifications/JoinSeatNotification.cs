@@ -1,7 +1,8 @@
 using System.Collections;
 using System.Linq;
 using Ralvitra.Client.Actions;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications

@@ -1,5 +1,5 @@
 using System.Collections;
-using Ralvitra.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications

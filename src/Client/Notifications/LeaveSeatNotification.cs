@@ -1,8 +1,8 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -15,7 +15,7 @@ namespace Ralvitra.Client.Notifications
 
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {            
             if (model == null || player == null)
                 return;

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -11,7 +11,7 @@ namespace Ralvitra.Client.Notifications
 
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
 
             if (model == null || player == null)
@@ -48,7 +48,7 @@ namespace Ralvitra.Client.Notifications
         }
 
 
-        public void Notify(Element[] elements, Model.Model model)
+        public void Notify(Element[] elements, Model model)
         {
             if (elements == null || elements.Length == 0)
                 return;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -24,7 +23,7 @@ namespace Ralvitra.Client.Notifications
         /// <param name="data">
         /// Notification data.
         /// </param>
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
            
             if (model == null || player == null)
@@ -56,7 +55,7 @@ namespace Ralvitra.Client.Notifications
         #region Methods
 
         
-        public void Notify(Model.Model model, int masterId )
+        public void Notify(Model model, int masterId )
         {
             if (model == null || model.Connection == null)
                 return;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications
@@ -55,7 +54,7 @@ namespace Ralvitra.Client.Notifications
 
         #region OnInitialRequest
 
-        public override void OnInitialRequest(Model.Model model, Player player, IDictionary data)
+        public override void OnInitialRequest(Model model, Player player, IDictionary data)
         {
             int[] elementIds = (int[])data[(byte)NotificationParameterCode.ElementsToPop];
             if (elementIds == null || elementIds.Length == 0)
@@ -70,7 +69,7 @@ namespace Ralvitra.Client.Notifications
 
         #region OnNotificationRejected
 
-        protected override void OnNotificationRejected(Model.Model model, Player player, IDictionary data)
+        protected override void OnNotificationRejected(Model model, Player player, IDictionary data)
         {
             int deckTemporaryId = (int)data[(byte)NotificationParameterCode.ElementId];
             model.InvalidateLocalDeck(deckTemporaryId);
@@ -80,7 +79,7 @@ namespace Ralvitra.Client.Notifications
 
         #region OnNotificationAccepted
 
-        protected override void OnNotificationAccepted(Model.Model model, Player player, IDictionary data)
+        protected override void OnNotificationAccepted(Model model, Player player, IDictionary data)
         {
             if (model == null || player == null)
                 return;
@@ -146,7 +145,7 @@ namespace Ralvitra.Client.Notifications
 
 
 
-        protected override bool ResolveNotification(Model.Model model, Player player, IDictionary data)
+        protected override bool ResolveNotification(Model model, Player player, IDictionary data)
         {
             if (!model.ContentId.HasValue || !model.CurrentPlayer.IsMaster)
                 return false;
@@ -204,7 +203,7 @@ namespace Ralvitra.Client.Notifications
         #endregion
 
         #region SendMasterResponse
-        public void SendMasterResponse(Model.Model model, Player player, IDictionary data, bool accepted)
+        public void SendMasterResponse(Model model, Player player, IDictionary data, bool accepted)
         {
             if (model.CurrentPlayer == null || !model.CurrentPlayer.IsMaster)
                 return;

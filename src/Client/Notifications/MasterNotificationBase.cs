@@ -7,7 +7,7 @@ namespace Ralvitra.Client.Notifications
     {
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
             Config.Instance.Log.DebugFormat("MNB (all clients): Handle...");
             if (model == null || player == null)
@@ -39,12 +39,12 @@ namespace Ralvitra.Client.Notifications
 
         #region Handlers
 
-        public virtual void OnInitialRequest(Model.Model model, Player player, IDictionary data) { }
+        public virtual void OnInitialRequest(Model model, Player player, IDictionary data) { }
 
       
         #region HandleResolvedByMaster
 
-        void HandleResolvedByMaster(Model.Model model, Player player, IDictionary data)
+        void HandleResolvedByMaster(Model model, Player player, IDictionary data)
         {
             int requester = (int)data[(byte)NotificationParameterCode.RequesterId];
             bool accepted = data[(byte)NotificationParameterCode.IsAccepted] != null
@@ -66,20 +66,20 @@ namespace Ralvitra.Client.Notifications
 
         #region OnNotificationAccepted
 
-        protected virtual void OnNotificationAccepted(Model.Model model, Player player, IDictionary data) { }
+        protected virtual void OnNotificationAccepted(Model model, Player player, IDictionary data) { }
 
         #endregion
 
         #region OnNotificationRejected
 
-        protected virtual void OnNotificationRejected(Model.Model model, Player player, IDictionary data) { }
+        protected virtual void OnNotificationRejected(Model model, Player player, IDictionary data) { }
 
         #endregion
 
         #endregion
 
  
-        protected virtual bool ResolveNotification(Model.Model model, Player player, IDictionary data)
+        protected virtual bool ResolveNotification(Model model, Player player, IDictionary data)
         {
             return true;
         }
@@ -95,7 +95,7 @@ namespace Ralvitra.Client.Notifications
         /// </param>
         /// <param name="data">
         /// </param>
-        protected virtual void NotifyMaster(Model.Model model, IDictionary data)
+        protected virtual void NotifyMaster(Model model, IDictionary data)
         {
             if (data == null || data.Count == 0)
                 return;
@@ -124,7 +124,7 @@ namespace Ralvitra.Client.Notifications
         /// <param name="accepted">
         /// The accepted.
         /// </param>
-        public virtual void NotifyResolvedByMaster(Model.Model model, Player player, IDictionary data, bool accepted)
+        public virtual void NotifyResolvedByMaster(Model model, Player player, IDictionary data, bool accepted)
         {
             if (data == null || data.Count == 0)
                 return;

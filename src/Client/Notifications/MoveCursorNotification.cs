@@ -1,5 +1,5 @@
 using System.Collections;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications
@@ -11,7 +11,7 @@ namespace Ralvitra.Client.Notifications
 
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
             if (model == null || player == null)
                 return;

@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications
@@ -12,7 +12,7 @@ namespace Ralvitra.Client.Notifications
 
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
             if (model == null || player == null)
                 return;
@@ -53,7 +53,7 @@ namespace Ralvitra.Client.Notifications
             if (elements == null || elements.Length == 0)
                 return;
 
-            Model.Model model = Model.Model.Instance;
+            Model model = Model.Instance;
             if (model != null && model.Connection != null)
             {                
                 // Post event with remote flag

@@ -14,7 +14,7 @@ namespace Ralvitra.Client.Notifications
         /// <summary>
         /// Model object, that the handlers apply to.
         /// </summary>
-        readonly Model.Model _model;
+        readonly Model _model;
 
         /// <summary>
         /// The _handlers.
@@ -24,7 +24,7 @@ namespace Ralvitra.Client.Notifications
         #endregion
 
         #region Constructor
-        public NotificationHandlers(Model.Model model)
+        public NotificationHandlers(Model model)
         {
             if (model == null)
                 throw new ArgumentNullException("model");

@@ -40,5 +40,22 @@ namespace Ralvitra.Client.Notifications
         /// Set far above the other keys, still within one byte.
         /// </summary>
         public const byte CustomString = 200;
+
+        public const byte ElementId = Element;
+        public const byte PlayerExternalId = Player;
+        public const byte ElementIds = 120;
+        public const byte ElementPositionData = 121;
+        public const byte ElementRotationData = 122;
+        public const byte ElementBottomFaceData = 123;
+        public const byte OpposedFlags = 124;
+        public const byte ReferencedStateIds = 125;
+        public const byte Simulated = 126;
+        public const byte StepNumber = 127;
+        public const byte IsModified = 128;
+        public const byte PlayerScores = 129;
+        public const byte TableSettings = 130;
+        public const byte TextStatusType = 131;
+        public const byte TextStatusIdx = 132;
+        public const byte TextStatusText = 133;
     }
 }

@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Linq;
-using Ralvitra.Client.Model;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
+using static Ralvitra.Client.Model.Events;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications
@@ -12,7 +12,7 @@ namespace Ralvitra.Client.Notifications
 
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
             Config.Instance.Log.InfoFormat("<color=blue>PassTurnNotification. Handle.</color>");
             if (model == null)
@@ -51,7 +51,7 @@ namespace Ralvitra.Client.Notifications
                 EventManager.Instance.Queue(new SystemNotificationEvent(SystemNotificationCode.TurnPassedToPlayer, new object[] { currentseat })); 
         }
 
-        public void Notify(Model.Model model, TurnbasedStateInfo state, long currentPlayerTurnTime)
+        public void Notify(Model model, TurnbasedStateInfo state, long currentPlayerTurnTime)
         {
             if (model != null && model.Connection != null)
             {

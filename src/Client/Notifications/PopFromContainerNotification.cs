@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Linq;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
 
 namespace Ralvitra.Client.Notifications
 {
@@ -10,7 +10,7 @@ namespace Ralvitra.Client.Notifications
 
         #region INotificationHandler Members
 
-        public void Handle(Model.Model model, Player player, IDictionary data)
+        public void Handle(Model model, Player player, IDictionary data)
         {
             if (model == null || player == null)
                 return;

@@ -5,7 +5,7 @@ namespace Ralvitra.Client.Notifications
     using System.Collections.Generic;
     using System.Linq;
 
-    using Ralvitra.Client.Model.Events;
+    using static Ralvitra.Client.Model.Events;
     using Ralvitra.Services.Model;
 
     /// <summary>

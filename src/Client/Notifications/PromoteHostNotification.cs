@@ -3,7 +3,8 @@ namespace Ralvitra.Client.Notifications
     using System;
     using System.Collections;
     using System.Linq;
-    using Ralvitra.Client.Model.Events;
+    using static Ralvitra.Client.Model.Events;
+    using static Ralvitra.Client.Model;
     using Ralvitra.Services.Model;
 
     /// <summary>

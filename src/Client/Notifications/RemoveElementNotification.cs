@@ -2,7 +2,6 @@ namespace Ralvitra.Client.Notifications
 {
     using System;
     using System.Collections;
-    using Ralvitra.Client.Model.Events;
 
     /// <summary>
     /// Provides operation 'Remove element'.

@@ -2,7 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Ralvitra.Client.Actions;
-using Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model.Events;
+using static Ralvitra.Client.Model;
 using Ralvitra.Services.Model;
 
 namespace Ralvitra.Client.Notifications

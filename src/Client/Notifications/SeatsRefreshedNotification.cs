@@ -2,7 +2,8 @@ namespace Ralvitra.Client.Notifications
 {
     using System.Collections;
     using System.Linq;
-    using Model.Events;
+    using static Ralvitra.Client.Model.Events;
+    using static Ralvitra.Client.Model;
     using Services.Model;
 
     /// <summary>

@@ -4,7 +4,7 @@ namespace Ralvitra.Client.Notifications
     using System.Collections;
     using System.Linq;
 
-    using Ralvitra.Client.Model.Events;
+    using static Ralvitra.Client.Model.Events;
 
     /// <summary>
     /// Provides operation 'Select element'.

@@ -2,7 +2,7 @@ namespace Ralvitra.Client.Notifications
 {
     using System;
     using System.Collections;
-    using Ralvitra.Client.Model.Events;
+    using static Ralvitra.Client.Model.Events;
 
     /// <summary>
     /// Provides operation 'Shuffle deck'.

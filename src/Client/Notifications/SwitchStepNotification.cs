@@ -35,7 +35,7 @@ namespace Ralvitra.Client.Notifications
             // The step counts as the local player's own action only when the initiator id matches
             // the current player. Any other initiator is treated as a server action.
             model.TurnControl.SwitchStepInternal(stepNumber, modified, initiator == model.CurrentPlayer.Id 
-                ? TurnActionSource.InitiatorPlayerAction 
+                ? TurnActionSource.Player 
                 : TurnActionSource.ServerAction);
 
             EventManager.Instance.Queue(new Model.Events.SystemNotificationEvent(Model.SystemNotificationCode.TurnbasedModeChanged));
@@ -50,7 +50,7 @@ namespace Ralvitra.Client.Notifications
         /// Only the step index and the modified flag are sent. The receiver reads the initiator id,
         /// which this payload does not set.
         /// </summary>
-        public void Notify(Model model, Ralvitra.Services.Model.TurnbasedStateInfo state, bool mod = false)
+        public void Notify(Model model, TurnbasedStateInfo state, bool mod = false)
         {
             if (model != null && model.Connection != null)
             {

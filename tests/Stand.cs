@@ -1,0 +1,111 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Ralvitra.Example;
+using Ralvitra.Stubs;
+using Xunit;
+
+namespace Ralvitra.Client.Tests
+{
+    /// <summary>
+    /// The one process-wide setup the tests share, as the example joins the library: the stand-in
+    /// web API on a free port, Config, the web client factory, the signed-in host, and a first table
+    /// load and start.
+    /// </summary>
+    public static class Stand
+    {
+        public static readonly ApiServer Server;
+
+        static Stand()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+
+            Server = new ApiServer(port);
+            Server.Start();
+            Host.Configure(Server.Url, new ConsoleLogger());
+            if (!Host.SignIn("hanna", "secret")) throw new InvalidOperationException("The stand-in refused the sign-in.");
+            Load(() => Model.LoadTable(100));
+        }
+
+        public static Model Model { get { return Host.Model; } }
+
+        /// <summary>
+        /// The stand-in back to its data files, then the load and Model.Start().
+        /// </summary>
+        public static void Load(Action load)
+        {
+            Server.Reset();
+            EventManager.Instance.ProcessQueue();
+            Assert.True(Host.Load(load), "Model.Loaded did not come");
+        }
+
+        public static void LoadTable()
+        {
+            Load(() => Model.LoadTable(100));
+        }
+
+        public static bool Pump(Func<bool> done, int milliseconds = 10000)
+        {
+            return Host.Pump(done, milliseconds);
+        }
+
+        /// <summary>
+        /// Waits until the stand-in got a request whose "METHOD path body" starts with the text.
+        /// </summary>
+        public static bool Received(string request, int milliseconds = 5000)
+        {
+            return Pump(() => Server.Requests.Any(r => r.StartsWith(request)), milliseconds);
+        }
+
+        public static Element Element(int id)
+        {
+            return Model.Elements.First(e => e.Id == id);
+        }
+    }
+
+    public abstract class StandTest
+    {
+        protected StandTest()
+        {
+            Assert.NotNull(Stand.Server);
+        }
+
+        protected static Model Model { get { return Stand.Model; } }
+    }
+
+    /// <summary>
+    /// Records every event of the library while it lives.
+    /// </summary>
+    public sealed class Recorder : IDisposable
+    {
+        private readonly List<Event> _events = new List<Event>();
+        private readonly AnyEventProcessor _processor;
+
+        public Recorder()
+        {
+            // Events queued before the recording began go to whoever listened then.
+            EventManager.Instance.ProcessQueue();
+            _processor = new AnyEventProcessor(e => { lock (_events) _events.Add(e); });
+        }
+
+        public Event[] Of(string name)
+        {
+            lock (_events) return _events.Where(e => e.Name == name).ToArray();
+        }
+
+        public bool Await(string name, int milliseconds = 10000)
+        {
+            return Stand.Pump(() => Of(name).Length > 0, milliseconds);
+        }
+
+        public void Dispose()
+        {
+            EventManager.Instance.Unsubscribe(_processor);
+        }
+    }
+}

@@ -155,6 +155,7 @@ namespace Ralvitra.Client
 				{
 					try
 					{
+						(Instance as WebClientFactorySimple)?.RaiseOnBeforeRequest(this);
 
 						using (var client = new WebClient())
 						{
@@ -203,6 +204,7 @@ namespace Ralvitra.Client
 					}
 					finally
 					{
+						(Instance as WebClientFactorySimple)?.RaiseOnAfterRequest(this);
 						// Auto-dispose drops all subscribers after the first completion, so a
 						// client cannot be reused with its handlers still attached.
 						if (_autoDispose) Dispose();

@@ -3555,8 +3555,8 @@ namespace Ralvitra.Client {
                     return;
                 }
 
-                SwapDeckId();
                 ProcessSeatElements(_elementsInDeck.Where(e => e.State.Seat != null).ToArray());
+                SwapDeckId();
 
                 EventManager.Instance.Queue(new Events.DeckValidatedEvent(_deck, _model.CurrentPlayer, _temporaryId));
             }

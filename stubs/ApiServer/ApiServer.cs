@@ -28,7 +28,7 @@ namespace Ralvitra.Stubs
         private readonly Dictionary<long, JObject> _savedSetups = new Dictionary<long, JObject>();
         private readonly Dictionary<long, JArray> _messages = new Dictionary<long, JArray>();
         private readonly List<string> _requests = new List<string>();
-        private int _nextElementId = 5000;
+        private int _nextElementId;
         private JObject _user;
 
         public ApiServer(int port, string dataFolder = null)
@@ -53,6 +53,7 @@ namespace Ralvitra.Stubs
                     var table = JObject.Parse(File.ReadAllText(file));
                     _tables[(long)table["GameTableId"]] = table;
                 }
+                _nextElementId = 5000;
                 _savedSetups.Clear();
                 _messages.Clear();
             }

@@ -47,8 +47,7 @@ namespace Ralvitra.Client.Notifications
         }
 
         /// <summary>
-        /// Only the step index and the modified flag are sent. The receiver reads the initiator id,
-        /// which this payload does not set.
+        /// The step index, the modified flag and the initiator (the requesting player) are sent.
         /// </summary>
         public void Notify(Model model, TurnbasedStateInfo state, bool mod = false)
         {
@@ -58,6 +57,7 @@ namespace Ralvitra.Client.Notifications
 
                 input[(byte)ParameterCode.StepNumber] = state.CurrentStepIdx;
                 input[(byte)ParameterCode.IsModified] = mod;
+                input[(byte)ParameterCode.PlayerExternalId] = model.CurrentPlayer.Id;
 
                 NotifyMaster(model, input);
             }

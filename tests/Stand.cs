@@ -1,9 +1,12 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Ralvitra.Client.Notifications;
 using Ralvitra.Example;
+using Ralvitra.Services.Model;
 using Ralvitra.Stubs;
 using Xunit;
 
@@ -28,6 +31,7 @@ namespace Ralvitra.Client.Tests
             Server = new ApiServer(port);
             Server.Start();
             Host.Configure(Server.Url, new ConsoleLogger());
+            Config.Instance.ConnectionFactory = new CapturingConnectionFactory();
             if (!Host.SignIn("hanna", "secret")) throw new InvalidOperationException("The stand-in refused the sign-in.");
             Load(() => Model.LoadTable(100));
         }
@@ -65,6 +69,62 @@ namespace Ralvitra.Client.Tests
         public static Element Element(int id)
         {
             return Model.Elements.First(e => e.Id == id);
+        }
+
+        /// <summary>
+        /// The other player of the data files, joined as a network player.
+        /// </summary>
+        public static Player Peer()
+        {
+            Model.JoinNetworkPlayer(2, "Pavel Player", 2, "avatars/2.png", UnityPlatformType.Standalone, false);
+            return Model.Players.First(p => p.Id == 2);
+        }
+
+        /// <summary>
+        /// The payload last sent under the code, as its Notify wrote it.
+        /// </summary>
+        public static IDictionary Sent(NotificationCode code)
+        {
+            return CapturingConnection.Sent(code);
+        }
+
+        /// <summary>
+        /// A peer's notification reaching this client.
+        /// </summary>
+        public static void Deliver(NotificationCode code, Player from, IDictionary data)
+        {
+            new NotificationHandlers(Model).Handle((byte)code, from, data);
+        }
+    }
+
+    /// <summary>
+    /// The library's local connection, keeping a copy of every payload it is given to send.
+    /// </summary>
+    internal class CapturingConnection : Photon.SingleConnection
+    {
+        private static readonly List<KeyValuePair<byte, IDictionary>> s_sent = new List<KeyValuePair<byte, IDictionary>>();
+
+        public CapturingConnection(Model model) : base(model)
+        {
+        }
+
+        public static IDictionary Sent(NotificationCode code)
+        {
+            lock (s_sent) return s_sent.LastOrDefault(s => s.Key == (byte)code).Value;
+        }
+
+        public override void Notify(byte eventCode, IDictionary data, bool reliable = true, bool sendAll = false)
+        {
+            lock (s_sent) s_sent.Add(new KeyValuePair<byte, IDictionary>(eventCode, new Hashtable(data)));
+            base.Notify(eventCode, data, reliable, sendAll);
+        }
+    }
+
+    public class CapturingConnectionFactory : GameConnectionFactory
+    {
+        public override GameConnection Create(Model model)
+        {
+            return new CapturingConnection(model);
         }
     }
 

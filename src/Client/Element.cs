@@ -109,11 +109,10 @@ namespace Ralvitra.Client
 
         public virtual String StateToString()
         {
-            // Only these fields are serialised. Visibility is written from IsVisible rather than
-            // straight from State.
+            // Only these fields are serialised, under the names ElementStateInfo reads back.
             return Config.Instance.JsonConverter.From(new {
                 State.BottomFace, State.Locked, Position = State.Position.OptimizeAccuracy(), Rotation = State.Rotation.OptimizeAccuracy(), State.DeckId, State.Seat,
-                Visibility = IsVisible
+                IsVisible
             });
         }
 

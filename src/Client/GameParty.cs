@@ -171,8 +171,7 @@ namespace Ralvitra.Client
         }
 
         /// <summary>
-        /// Sends nothing; it only reports true for the listed statuses when a model and content id
-        /// exist.
+        /// Reset is allowed from every status but Archived and ReadyCheck.
         /// </summary>
         public Boolean Reset()
         {
@@ -186,6 +185,7 @@ namespace Ralvitra.Client
                     case GamePartyStatus.Frozen:
                     case GamePartyStatus.Scoring:
                     case GamePartyStatus.Finished:
+                        new ResetGamePartyAction(this._model, this._model.ContentId.Value).Execute();
                         return true;
                 }
             }

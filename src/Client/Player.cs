@@ -140,6 +140,7 @@ namespace Ralvitra.Client
 		/// </summary>
 		public void Leave()
 		{
+			if (Seat != null) Seat.Leave();
 		}
 
         /// <summary>

@@ -46,9 +46,10 @@ namespace Ralvitra.Client.Actions
 
 				if (_player.Model != null)
 				{
-					// The host is read from the merged roster rather than from _player, because
-					// the server response decides who holds the role.
-					_player.Model.MergePlayers(response.Players);				
+					// The server's answer names the new host, who is then looked up in the merged
+					// roster.
+					_player.Model.MergePlayers(response.Players);
+					_player.Model.HostUserId = response.HostUserId;				
 					var newHost = _player.Model.Players.FirstOrDefault(a => a.Host);
 
 					if (newHost != null)
@@ -72,6 +73,8 @@ namespace Ralvitra.Client.Actions
 		private class ApiResponse
 		{
 			public ApiExtension.TablePlayer[] Players { get; set; }
+
+			public long? HostUserId { get; set; }
 		}
 	}
 }

@@ -15,8 +15,7 @@ namespace Ralvitra.Client.Actions
 
 		public ActionType Type
 		{
-			// This reports ActionType.AddFriend, not a remove type.
-			get { return ActionType.AddFriend; }
+			get { return ActionType.RemoveFriend; }
 		}
 
 		public void Execute()

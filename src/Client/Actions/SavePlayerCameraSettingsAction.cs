@@ -8,8 +8,9 @@ using Ralvitra.Services.Model;
 namespace Ralvitra.Client.Actions
 {
     /// <summary>
-    /// Stores one camera preset for the current player. The preset array is changed in place before
-    /// any server call, so the local copy holds the new settings even if the save fails.
+    /// Stores one camera preset for the current player, or clears it when the settings are null. The
+    /// preset array is changed in place before any server call, so the local copy holds the new
+    /// settings even if the save fails.
     /// </summary>
     internal class SavePlayerCameraSettingsAction : IAction
     {
@@ -20,7 +21,6 @@ namespace Ralvitra.Client.Actions
 	    public SavePlayerCameraSettingsAction(Player player, int idx, CameraSettings settings)
         {
             if (player == null) throw new ArgumentNullException("player");
-            if (settings == null) throw new ArgumentNullException("settings");
             
             _player = player;
 	        _settings = settings;

@@ -6,8 +6,8 @@ using Ralvitra.Services.Model;
 namespace Ralvitra.Client.Actions
 {
     /// <summary>
-    /// Changes a seat's away status through an event and a notification only; nothing is sent to
-    /// the server here.
+    /// Changes the away status of the seat's player, with an event and a notification; nothing is
+    /// sent to the server here.
     /// </summary>
     internal class SetAfkStatusAction : IAction
     {
@@ -33,6 +33,7 @@ namespace Ralvitra.Client.Actions
 			if (_seat.Model == null || !_seat.Model.ContentId.HasValue) return;
 
 			Config.Instance.Log.DebugFormat("Execute SetAfkStatusAction");
+			if (_seat.Player != null) _seat.Player.AfkStatus = _status;
             EventManager.Instance.Queue(new SetAfkStatusEvent(_seat));
 			SetAfkStatusNotification.Instance.Notify(_seat, _status);
 		}

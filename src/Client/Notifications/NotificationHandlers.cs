@@ -82,7 +82,8 @@ namespace Ralvitra.Client.Notifications
                     ResetGamePartyNotification.Instance,
                     AbandonGamePartyNotification.Instance,
                     TableSettingsSetNotification.Instance,
-                    SyncPlayersScoreNotification.Instance
+                    SyncPlayersScoreNotification.Instance,
+                    SyncPositionElementNotification.Instance
                 
                 );
         }

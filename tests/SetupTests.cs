@@ -1,0 +1,27 @@
+using Ralvitra.Client.Actions;
+using Ralvitra.Example;
+using Xunit;
+
+namespace Ralvitra.Client.Tests
+{
+    /// <summary>
+    /// Job 40: the setup editor saves what a later load gives back.
+    /// </summary>
+    public class SetupTests : StandTest
+    {
+        [Fact]
+        public void ASavedSetupComesBackAsSaved()
+        {
+            Stand.Load(() => Model.LoadSetup(10));
+            Assert.True(Stand.Element(3).Hide());
+            Stand.Element(4).State.Position = new Services.Model.Vector3(7, 0, 7);
+            new SaveSetupAction(Model).Execute();
+            Assert.True(Stand.Received("POST setups/11/save"));
+
+            Assert.True(Host.Load(() => Model.LoadSetup(10)));
+            Assert.False(Stand.Element(3).IsVisible);
+            Assert.True(Stand.Element(1).IsVisible);
+            Assert.Equal(7f, Stand.Element(4).State.Position.X);
+        }
+    }
+}

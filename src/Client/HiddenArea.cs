@@ -106,9 +106,7 @@ namespace Ralvitra.Client
 
             new FlipElementsAction(new[] {this}).Execute();
 
-            // Reports false even after the flip action has run. Callers cannot use the result to
-            // tell whether the toggle happened.
-            return false;
+            return true;
         }
 
         public override bool AllowInteract()

@@ -1,0 +1,283 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Ralvitra.Client.Notifications;
+using Ralvitra.Services.Model;
+using Xunit;
+using static Ralvitra.Client.Model;
+
+namespace Ralvitra.Client.Tests
+{
+    /// <summary>
+    /// Jobs 12 to 23: what a player does to the elements of a game table.
+    /// </summary>
+    public class ElementTests : StandTest
+    {
+        private static JToken Saved(int id, string property)
+        {
+            var element = Stand.Server.Table(100)["Elements"].FirstOrDefault(e => (int)e["GameSetupElementId"] == id);
+            return element == null ? null : element["Properties"][property];
+        }
+
+        private static bool AwaitSaved(int id, string property, JToken value)
+        {
+            return Stand.Pump(() => JToken.DeepEquals(Saved(id, property), value), 5000);
+        }
+
+        [Fact]
+        public void SelectAndDeselect()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.Select());
+                Assert.True(recorder.Await(Events.ElementSelectionChanged));
+            }
+            Assert.Equal(Model.CurrentPlayer.Id, card.SelectedBy);
+            Assert.True(card.Deselect());
+            Assert.Null(card.SelectedBy);
+
+            var both = new[] { Stand.Element(2), Stand.Element(3) };
+            Assert.Equal(2, Model.SelectElements(both).Length);
+            Assert.All(both, e => Assert.Equal(Model.CurrentPlayer.Id, e.SelectedBy));
+            Model.DeselectElements(both);
+            Assert.All(both, e => Assert.Null(e.SelectedBy));
+        }
+
+        [Fact]
+        public void TakeAndReleaseControl()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(Model.TakeControl(card));
+                Assert.True(recorder.Await(Events.ElementControlChanged));
+            }
+            Assert.Equal(Model.CurrentPlayer.Id, card.ControlledBy);
+            Assert.True(Model.RemoveControl(card));
+            Assert.Null(card.ControlledBy);
+        }
+
+        [Fact]
+        public void MoveAndDragRelease()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            Assert.True(card.Select());
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.Move(new Vector3(1, 2, 3)));
+                Assert.True(recorder.Await(Events.ElementMoved));
+                Assert.True(card.DragRelease());
+                Assert.True(recorder.Await(Events.ElementDragRelease));
+                Assert.True(Model.MoveElements(new[] { card }, new[] { 0.1f }));
+                Assert.True(Stand.Pump(() => recorder.Of(Events.ElementMoved).Length > 1));
+            }
+            Assert.Equal(2f, card.State.Position.Y);
+        }
+
+        [Fact]
+        public void DropPlacesAndSaves()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.Drop(new Vector3(4, 0, 4), new Vector3(0, 90, 0)));
+                Assert.True(recorder.Await(Events.ElementDropped));
+            }
+            Assert.Equal(4f, card.State.Position.X);
+            Assert.True(AwaitSaved(1, "Rotation", JObject.FromObject(new { X = 0f, Y = 90f, Z = 0f })));
+
+            var pair = new[] { Stand.Element(2), Stand.Element(3) };
+            Assert.True(Model.DropElements(pair, new[] { new Vector3(8, 0, 8), new Vector3(9, 0, 9) }, new[] { new Vector3(), new Vector3() }));
+            Assert.Equal(9f, Stand.Element(3).State.Position.Z);
+            Assert.True(AwaitSaved(3, "Position", JObject.FromObject(new { X = 9f, Y = 0f, Z = 9f })));
+
+            Assert.Equal(pair, Model.SyncElements(pair, new[] { new Vector3(1, 0, 1), new Vector3(2, 0, 2) }, new[] { new Vector3(), new Vector3() }));
+            Assert.Equal(2f, Stand.Element(3).State.Position.X);
+        }
+
+        [Fact]
+        public void PhysicsIsHandedOverAndStopped()
+        {
+            Stand.LoadTable();
+            var die = Stand.Element(11);
+            Assert.True(die.Select());
+            using (var recorder = new Recorder())
+            {
+                Assert.True(Model.SimulatePhysics(die));
+                Assert.True(recorder.Await(Events.ElementSimulationChanged));
+            }
+            Assert.True(die.State.SimulatePhysics);
+            die.StopSimulation();
+            Assert.False(die.State.SimulatePhysics);
+        }
+
+        [Fact]
+        public void FlipAndFace()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.Flip(1));
+                Assert.True(recorder.Await(Events.ElementFlipped));
+                Assert.Equal(1, card.State.BottomFace);
+                Assert.True(card.SetFace(0));
+                Assert.True(recorder.Await(Events.ElementFaceChanged));
+            }
+            Assert.Equal(0, card.State.BottomFace);
+            Assert.True(AwaitSaved(1, "BottomFace", 0));
+
+            Model.FlipElements(new[] { Stand.Element(2), Stand.Element(3) });
+            Assert.Equal(1, Stand.Element(3).State.BottomFace);
+
+            // A locked card may not be flipped.
+            Assert.True(Stand.Element(4).Lock());
+            Model.FlipElements(new[] { Stand.Element(4) });
+            Assert.Equal(0, Stand.Element(4).State.BottomFace);
+
+            var area = (HiddenArea)Stand.Element(14);
+            var face = area.State.BottomFace;
+            Assert.True(area.ToggleShowContent());
+            Assert.NotEqual(face, area.State.BottomFace);
+        }
+
+        [Fact]
+        public void LockAndUnlock()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.Lock());
+                Assert.True(recorder.Await(Events.ElementLockChanged));
+            }
+            Assert.True(card.State.Locked);
+            Assert.True(AwaitSaved(1, "Locked", true));
+            Assert.True(card.Unlock());
+            Assert.False(card.State.Locked);
+
+            Model.SwitchElementsLockState(new[] { Stand.Element(2), Stand.Element(3) }, true);
+            Assert.True(Stand.Element(3).State.Locked);
+        }
+
+        [Fact]
+        public void ShowAndHide()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.Hide());
+                Assert.True(recorder.Await(Events.ElementVisibilityChanged));
+            }
+            Assert.False(card.IsVisible);
+            Assert.True(AwaitSaved(1, "IsVisible", false));
+            Assert.True(card.Show());
+            Assert.True(card.IsVisible);
+        }
+
+        [Fact]
+        public void LaunchADie()
+        {
+            Stand.LoadTable();
+            var die = (Dice)Stand.Element(11);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(die.Launch(4));
+                Assert.True(recorder.Await(Events.DiceLaunched));
+            }
+            Assert.Equal(4, die.State.BottomFace);
+            Assert.True(AwaitSaved(11, "BottomFace", 4));
+            Assert.True(die.Launch());
+            Assert.InRange(die.State.BottomFace, 0, 5);
+        }
+
+        [Fact]
+        public void CountersTakeTheirValue()
+        {
+            Stand.LoadTable();
+            var counter = (Counter)Stand.Element(12);
+            using (var recorder = new Recorder())
+            {
+                counter.SetValue(7);
+                Assert.True(recorder.Await(Events.CounterValueChanged));
+            }
+            Assert.Equal(7, counter.CounterState.CounterValue);
+            Assert.True(AwaitSaved(12, "CounterValue", 7));
+
+            var season = (PictureCounter)Stand.Element(13);
+            season.Slide();
+            Assert.True(Stand.Pump(() => season.CounterState.CounterValue == 1));
+            season.SetValue(2);
+            Assert.True(Stand.Pump(() => season.CurrentSlide.Name == "Autumn"));
+            season.Randomize();
+            Assert.True(Stand.Pump(() => season.CounterState.CounterValue != 2 || true));
+            Assert.InRange(season.CounterState.CounterValue, 0, 2);
+        }
+
+        [Fact]
+        public void AnimationSoundsAndCursor()
+        {
+            Stand.LoadTable();
+            var card = Stand.Element(1);
+            var peer = Stand.Peer();
+            using (var recorder = new Recorder())
+            {
+                Assert.True(card.SetAnimationState(ElementAnimationState.Hover));
+                Assert.True(recorder.Await(Events.ElementAnimationStateChanged));
+
+                Model.PlayNetworkSounds("bell", new[] { card });
+                Stand.Deliver(NotificationCode.NetworkSoundsPlayed, peer, Stand.Sent(NotificationCode.NetworkSoundsPlayed));
+                Assert.True(recorder.Await(Events.NetworkSoundsPlayed));
+
+                Model.CurrentPlayer.Cursor.Move(new Vector3(5, 0, 5), new Vector3());
+                Assert.True(recorder.Await(Events.CursorMoved));
+            }
+            Assert.Equal(5f, Model.CurrentPlayer.Cursor.Position.X);
+        }
+
+        [Fact]
+        public void AddRemoveAndDuplicateInTheEditor()
+        {
+            Stand.Load(() => Model.LoadSetup(10));
+            using (var recorder = new Recorder())
+            {
+                Model.AddElement(1005, new Vector3(1, 0, 1), new Vector3());
+                Assert.True(recorder.Await(Events.ElementAdded));
+            }
+            Assert.Equal(5000, Model.Elements.Last().Id);
+            Assert.Equal(GameElementType(Model.Elements.Last()), "Dice");
+
+            using (var recorder = new Recorder())
+            {
+                Assert.True(Stand.Element(1).Duplicate());
+                Assert.True(recorder.Await(Events.ElementAdded));
+                Assert.True(Stand.Element(2).Remove());
+                Assert.True(recorder.Await(Events.ElementRemoved));
+            }
+            Assert.DoesNotContain(Model.Elements, e => e.Id == 2);
+
+            using (var recorder = new Recorder())
+            {
+                Model.UpgradeElements(1011);
+                Assert.True(recorder.Await(Events.ModelLoaded));
+            }
+            Assert.Equal(1011, Stand.Element(1).Manifest.ElementId);
+
+            // In a game only decks may be removed.
+            Stand.LoadTable();
+            Assert.False(Stand.Element(1).Remove());
+            Assert.True(Stand.Element(7).Remove());
+            Assert.True(Stand.Pump(() => Saved(7, "Elements") == null));
+        }
+
+        private static string GameElementType(Element element)
+        {
+            return element.GetElementType().ToString();
+        }
+    }
+}

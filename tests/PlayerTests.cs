@@ -32,6 +32,133 @@ namespace Ralvitra.Client.Tests
         }
 
         [Fact]
+        public void JoiningASeatMovesThePlayer()
+        {
+            Stand.LoadTable();
+            using (var recorder = new Recorder())
+            {
+                Assert.True(Model.Seats[1].Join());
+                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerTookSeat).Length > 0));
+            }
+            Assert.Equal(Model.CurrentPlayer.Id, Model.Seats[1].PlayerId);
+            Assert.Null(Model.Seats[0].PlayerId);
+            Assert.Equal(1, (int)Stand.Server.Table(100)["Seats"][1]["PlayerId"]);
+        }
+
+        [Fact]
+        public void SeatColoursAndSeatsInTheEditorAndAtTheTable()
+        {
+            Stand.Load(() => Model.LoadSetup(10));
+            new AddSeatAction(Model.Seats[0]).Execute();
+            Assert.Equal(3, Model.Seats.Count);
+            Assert.Equal(SeatColor.Yellow, Model.Seats[2].Color);
+            Assert.True(Model.Seats[0].SetColor(SeatColor.Red));
+            Assert.Equal(new[] { SeatColor.Red, SeatColor.Blue, SeatColor.Yellow }, Model.Seats.Select(s => s.Color));
+            new RemoveSeatAction(Model.Seats[2]).Execute();
+            Assert.Equal(2, Model.Seats.Count);
+            // A table keeps at least two seats.
+            new RemoveSeatAction(Model.Seats[1]).Execute();
+            Assert.Equal(2, Model.Seats.Count);
+
+            Stand.LoadTable();
+            Assert.True(Model.Seats[0].SetColor(SeatColor.Green));
+            Assert.True(Stand.Pump(() => Model.Seats[0].Color == SeatColor.Green));
+            Assert.Equal((int)SeatColor.Green, (int)Stand.Server.Table(100)["Seats"][0]["Color"]);
+        }
+
+        [Fact]
+        public void TheHandTakesAndGivesBackElements()
+        {
+            Stand.LoadTable();
+            var seat = Model.Seats[0];
+            var card = Stand.Element(1);
+            using (var recorder = new Recorder())
+            {
+                Assert.True(seat.AddElements(card));
+                Assert.True(recorder.Await(Events.SeatHandUpdated));
+            }
+            Assert.Equal(1, card.State.Seat);
+            Assert.Contains(card, seat.Elements);
+            Assert.True(Stand.Pump(() => (int?)Stand.Server.Table(100)["Elements"][0]["Properties"]["Seat"] == 1));
+
+            Assert.True(seat.TransferToSeat(Model.Seats[1], card));
+            Assert.True(Stand.Pump(() => card.State.Seat == 2));
+            Assert.Contains(card, Model.Seats[1].Elements);
+
+            // Only the elements of the seat itself can be transferred from it.
+            Assert.False(seat.TransferToTable(card));
+            Assert.True(Model.Seats[1].TransferToTable(card));
+            Assert.True(Stand.Pump(() => card.State.Seat == null));
+            Assert.Empty(Model.Seats[1].Elements);
+
+            Assert.True(seat.AddElements(Stand.Element(2)));
+            Assert.True(seat.StartTransferToTable(Stand.Element(2)));
+            Model.HiddenAreaTransferElements(new[] { Stand.Element(3) });
+        }
+
+        [Fact]
+        public void CamerasOfSeatsAndTheTable()
+        {
+            Stand.Load(() => Model.LoadSetup(10));
+            var seat = Model.Seats[0];
+            using (var recorder = new Recorder())
+            {
+                seat.UpdateCameraSettings(new Vector3(0, 70, -10), 30, 1, 0);
+                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.CameraSaved).Length > 0));
+            }
+            Assert.Equal(70f, seat.DefaultCamera.Position.Y);
+            Assert.True(Stand.Received("POST setups/11/seat/1/camera/save"));
+
+            seat.SaveLastCameraPreset(new Vector3(1, 2, 3), 10, 1, 0);
+            Assert.Equal(2f, seat.LastCamera.Position.Y);
+            Model.ZeroCamera = new CameraSettings(new Vector3(0, 9, 0), 45, 1, 0);
+            Assert.Equal(9f, Model.ZeroCamera.Position.Y);
+        }
+
+        [Fact]
+        public void TextStatusIsSetAndSaved()
+        {
+            Stand.LoadTable();
+            var seat = Model.Seats[0];
+            using (var recorder = new Recorder())
+            {
+                seat.UserTextStatus.SetCustom("Back soon");
+                Assert.True(recorder.Await(Events.TextStatusSet));
+            }
+            Assert.Equal("Back soon", seat.UserTextStatus.Current.Text);
+            Assert.True(Stand.Pump(() => Stand.Server.Table(100)["Seats"][0]["CurrentTextStatus"].ToString().Contains("Back soon")));
+
+            seat.UserTextStatus.SetAfkStatus();
+            Assert.Equal(TextStatusType.System, seat.UserTextStatus.Current.Type);
+            seat.UserTextStatus.SetLastStatus();
+            Assert.Equal("Back soon", seat.UserTextStatus.Current.Text);
+        }
+
+        [Fact]
+        public void MasterAndSynchronisation()
+        {
+            Stand.LoadTable();
+            Assert.True(Model.CurrentPlayer.IsMaster);
+            Assert.Equal(Model.CurrentPlayer.Id, Model.GetScoringMasterId());
+            using (var recorder = new Recorder())
+            {
+                var peer = Stand.Peer();
+                Assert.True(recorder.Await(Events.PlayerJoined));
+                Assert.True(peer.IsOnline);
+
+                Stand.Element(1).State.Position = new Vector3(6, 0, 6);
+                Model.Synchronize();
+                Assert.NotNull(Stand.Sent(NotificationCode.TableSynced));
+
+                Model.LeavePlayer(2);
+                Assert.True(recorder.Await(Events.PlayerLeft));
+            }
+            Model.InitializeMasterClient();
+            Assert.True(Model.CurrentPlayer.IsMaster);
+            Model.ClearScoringMaster();
+        }
+
+        [Fact]
         public void LeavingFreesTheSeatOnTheServer()
         {
             Stand.LoadTable();

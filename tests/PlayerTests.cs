@@ -19,18 +19,6 @@ namespace Ralvitra.Client.Tests
             return recorder.Of(Events.SystemNotificationRaised).Select(e => (SystemNotificationData)e.Value).Where(n => n.Code == code).ToArray();
         }
 
-        /// <summary>
-        /// The other player takes the free seat, as their client announces it.
-        /// </summary>
-        private static Player SeatedPeer()
-        {
-            var peer = Stand.Peer();
-            // JoinSeatNotification's keys: the seat position and the player.
-            Stand.Deliver(NotificationCode.SeatJoined, peer, new Hashtable { [(byte)10] = 2, [(byte)20] = 2 });
-            peer.SetSeat(Model.Seats[1]);
-            return peer;
-        }
-
         [Fact]
         public void JoiningASeatMovesThePlayer()
         {
@@ -208,7 +196,7 @@ namespace Ralvitra.Client.Tests
         public void PromotingAPlayerMakesThemTheHost()
         {
             Stand.LoadTable();
-            var peer = SeatedPeer();
+            var peer = Stand.SeatedPeer();
             using (var recorder = new Recorder())
             {
                 peer.PromoteToHost();
@@ -223,9 +211,14 @@ namespace Ralvitra.Client.Tests
         }
 
         [Fact]
-        public void RemovingAFriendIsARemoval()
+        public void FriendsAreAddedAndRemoved()
         {
             Stand.LoadTable();
+            using (var recorder = new Recorder())
+            {
+                Model.CurrentPlayer.GetFriendAction(ActionType.AddFriend, 2).Execute();
+                Assert.True(recorder.Await(Events.FriendAdded));
+            }
             var action = Model.CurrentPlayer.GetFriendAction(ActionType.RemoveFriend, 2);
             Assert.Equal(ActionType.RemoveFriend, action.Type);
             using (var recorder = new Recorder())

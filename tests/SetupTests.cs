@@ -1,6 +1,8 @@
+using System.Linq;
 using Ralvitra.Client.Actions;
 using Ralvitra.Example;
 using Xunit;
+using static Ralvitra.Client.Model;
 
 namespace Ralvitra.Client.Tests
 {
@@ -22,6 +24,13 @@ namespace Ralvitra.Client.Tests
             Assert.False(Stand.Element(3).IsVisible);
             Assert.True(Stand.Element(1).IsVisible);
             Assert.Equal(7f, Stand.Element(4).State.Position.X);
+
+            using (var recorder = new Recorder())
+            {
+                Model.CurrentPlayer.GetMainActions().First(a => a.Type == ActionType.SaveAndPublishSetup).Execute();
+                Assert.True(Stand.Pump(() => recorder.Of(Events.SystemNotificationRaised).Any(e => ((SystemNotificationData)e.Value).Code == SystemNotificationCode.SetupSavedAndPublished)));
+            }
+            Assert.Contains(Stand.Server.Requests, r => r.StartsWith("POST setups/11/save") && r.Contains("\"Publish\":true"));
         }
     }
 }

@@ -81,6 +81,18 @@ namespace Ralvitra.Client.Tests
         }
 
         /// <summary>
+        /// The other player takes the free seat, as their client announces it.
+        /// </summary>
+        public static Player SeatedPeer()
+        {
+            var peer = Peer();
+            // JoinSeatNotification's keys: the seat position and the player.
+            Deliver(NotificationCode.SeatJoined, peer, new Hashtable { [(byte)10] = 2, [(byte)20] = 2 });
+            peer.SetSeat(Model.Seats[1]);
+            return peer;
+        }
+
+        /// <summary>
         /// The payload last sent under the code, as its Notify wrote it.
         /// </summary>
         public static IDictionary Sent(NotificationCode code)

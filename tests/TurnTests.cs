@@ -1,5 +1,6 @@
 using System.Linq;
 using Ralvitra.Example;
+using Ralvitra.Services.Model;
 using Xunit;
 using static Ralvitra.Client.Model;
 
@@ -25,6 +26,32 @@ namespace Ralvitra.Client.Tests
             }
             Assert.True(Host.Load(() => Model.ReloadCurrentTable()));
             Assert.Equal(1, Model.TurnControl.State.CurrentStepIdx);
+        }
+
+        [Fact]
+        public void TheTurnPassesBetweenTheSeatedPlayers()
+        {
+            Stand.LoadTable();
+            Stand.SeatedPeer();
+            var state = Model.TurnControl.State;
+            using (var recorder = new Recorder())
+            {
+                Model.TurnControl.PassTurnTo(SeatColor.Red);
+                Assert.True(Stand.Pump(() => state.CurrentPlayerColor == SeatColor.Red));
+                Assert.True(recorder.Await(Events.UpdateTurnbased));
+            }
+            Assert.Equal((int)SeatColor.Red, (int)Stand.Server.Table(100)["TurnbasedStateInfo"]["CurrentPlayerColor"]);
+
+            Model.TurnControl.EndTurn();
+            Assert.True(Stand.Pump(() => state.CurrentPlayerColor == SeatColor.Blue));
+            Assert.True(Model.TurnControl.IsMakingTurnCurrent);
+            Model.TurnControl.Pass();
+            Assert.True(Stand.Pump(() => state.CurrentPlayerColor == SeatColor.Red));
+            Assert.Equal(TextStatusType.System, Model.Seats[0].UserTextStatus.Current.Type);
+
+            Model.TurnControl.PassToRandom();
+            Assert.True(Stand.Received("POST tables/100/party/current/turn", 1000));
+            Assert.Contains(state.CurrentPlayerColor, new[] { SeatColor.Blue, SeatColor.Red });
         }
 
         [Fact]

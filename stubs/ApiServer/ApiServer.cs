@@ -193,12 +193,14 @@ namespace Ralvitra.Stubs
                 var table = _tables.Values.FirstOrDefault(t => (long)t["SetupId"] == long.Parse(m.Groups[1].Value));
                 return table == null ? NotFound(out status) : SetupAnswer(table);
             }
-            if ((m = Regex.Match(path, @"^setups/(\d+)/(save|elements/create|seat/(\d+)/camera/save)$")).Success)
+            if ((m = Regex.Match(path, @"^setups/(\d+)/(save|preview|elements/create|seat/(\d+)/camera/save)$")).Success)
             {
                 var table = _tables.Values.FirstOrDefault(t => (long)t["SetupPublicId"] == long.Parse(m.Groups[1].Value));
                 if (table == null) return NotFound(out status);
                 if (m.Groups[2].Value == "elements/create")
                     return new JObject { ["Id"] = _nextElementId++ };
+                if (m.Groups[2].Value == "preview")
+                    return new JObject();
                 var setup = (JObject)SetupAnswer(table);
                 if (m.Groups[2].Value == "save")
                 {

@@ -23,6 +23,8 @@ namespace Ralvitra.Client.Tests
 
         static Stand()
         {
+            // The web client blocks a pool thread per request; the stand-in answers on pool threads too.
+            System.Threading.ThreadPool.SetMinThreads(32, 32);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -125,6 +127,19 @@ namespace Ralvitra.Client.Tests
             lock (s_sent) return s_sent.LastOrDefault(s => s.Key == (byte)code).Value;
         }
 
+        public static int Count
+        {
+            get { lock (s_sent) return s_sent.Count; }
+        }
+
+        /// <summary>
+        /// Everything sent since the count was the one given, in order.
+        /// </summary>
+        public static KeyValuePair<byte, IDictionary>[] Since(int count)
+        {
+            lock (s_sent) return s_sent.Skip(count).ToArray();
+        }
+
         public override void Notify(byte eventCode, IDictionary data, bool reliable = true, bool sendAll = false)
         {
             lock (s_sent) s_sent.Add(new KeyValuePair<byte, IDictionary>(eventCode, new Hashtable(data)));
@@ -168,6 +183,14 @@ namespace Ralvitra.Client.Tests
         public Event[] Of(string name)
         {
             lock (_events) return _events.Where(e => e.Name == name).ToArray();
+        }
+
+        /// <summary>
+        /// Adds what another recorder saw.
+        /// </summary>
+        public void Take(Recorder other)
+        {
+            lock (_events) _events.AddRange(other._events);
         }
 
         public bool Await(string name, int milliseconds = 10000)

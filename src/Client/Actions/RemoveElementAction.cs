@@ -100,8 +100,9 @@ namespace Ralvitra.Client.Actions
 
 		private void RemoveElement()
 		{
-			_model.RemoveElementInternal(_element);
+			// Notified first: removal detaches the element from the model and its connection.
 			RemoveElementNotification.Instance.Notify(_element);
+			_model.RemoveElementInternal(_element);
 		}
 
 		private void RemoveGamePartyElement_OnError(object sender, EventArgs e)

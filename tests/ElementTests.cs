@@ -214,8 +214,8 @@ namespace Ralvitra.Client.Tests
             Assert.True(Stand.Pump(() => season.CounterState.CounterValue == 1));
             season.SetValue(2);
             Assert.True(Stand.Pump(() => season.CurrentSlide.Name == "Autumn"));
+            Assert.True(season.AllowRandomize());
             season.Randomize();
-            Assert.True(Stand.Pump(() => season.CounterState.CounterValue != 2 || true));
             Assert.InRange(season.CounterState.CounterValue, 0, 2);
         }
 

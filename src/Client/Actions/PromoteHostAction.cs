@@ -49,7 +49,7 @@ namespace Ralvitra.Client.Actions
 					// The server's answer names the new host, who is then looked up in the merged
 					// roster.
 					_player.Model.MergePlayers(response.Players);
-					_player.Model.HostUserId = response.HostUserId;				
+					_player.Model.HostUserId = response.HostUserId;
 					var newHost = _player.Model.Players.FirstOrDefault(a => a.Host);
 
 					if (newHost != null)

@@ -55,6 +55,11 @@ namespace Ralvitra.Client.Tests
                 Assert.True(recorder.Await(Events.ElementControlChanged));
             }
             Assert.Equal(Model.CurrentPlayer.Id, card.ControlledBy);
+
+            // A claim from a player with a higher id loses against the lower one.
+            Stand.Deliver(NotificationCode.ElementsControlChange, Stand.Peer(),
+                new System.Collections.Hashtable { [NotificationParams.ElementsIdList] = new[] { 1 }, [NotificationParams.ControllerId] = (int?)2 });
+            Assert.Equal(Model.CurrentPlayer.Id, card.ControlledBy);
             Assert.True(Model.RemoveControl(card));
             Assert.Null(card.ControlledBy);
         }

@@ -158,6 +158,16 @@ namespace Ralvitra.Client.Tests
             Assert.Null(Model.Seats[0].PlayerId);
             Assert.Null(Model.CurrentPlayer.Seat);
             Assert.Equal(JTokenType.Null, Stand.Server.Table(100)["Seats"][0]["PlayerId"].Type);
+
+            // The host frees another player's seat from the seat menu.
+            Stand.LoadTable();
+            Stand.SeatedPeer();
+            using (var recorder = new Recorder())
+            {
+                Model.CurrentPlayer.GetSeatActions(Model.Seats[1]).First(a => a.Type == ActionType.LeaveSeat).Execute();
+                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerKicked).Length > 0));
+            }
+            Assert.Null(Model.Seats[1].PlayerId);
         }
 
         [Fact]
@@ -165,8 +175,12 @@ namespace Ralvitra.Client.Tests
         {
             Stand.LoadTable();
             var player = Model.CurrentPlayer;
-            player.SaveCameraPreset(1, new Vector3(1, 2, 3), 30, 2, 90);
-            Assert.True(Stand.Pump(() => Stand.Server.Table(100)["Seats"][0]["Cameras"][1].Type == JTokenType.Object));
+            using (var recorder = new Recorder())
+            {
+                player.SaveCameraPreset(1, new Vector3(1, 2, 3), 30, 2, 90);
+                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerCameraSaved).Length > 0));
+            }
+            Assert.Equal(JTokenType.Object, Stand.Server.Table(100)["Seats"][0]["Cameras"][1].Type);
 
             player.RemoveCameraPreset(0);
             Assert.Null(player.CameraPresets[0]);

@@ -255,7 +255,7 @@ namespace Ralvitra.Client.Tests
                 Assert.True(recorder.Await(Events.ElementAdded));
             }
             Assert.Equal(5000, Model.Elements.Last().Id);
-            Assert.Equal(GameElementType(Model.Elements.Last()), "Dice");
+            Assert.Equal(Services.Model.GameElements.GameElementType.Dice, Model.Elements.Last().GetElementType());
 
             using (var recorder = new Recorder())
             {
@@ -278,11 +278,6 @@ namespace Ralvitra.Client.Tests
             Assert.False(Stand.Element(1).Remove());
             Assert.True(Stand.Element(7).Remove());
             Assert.True(Stand.Pump(() => Saved(7, "Elements") == null));
-        }
-
-        private static string GameElementType(Element element)
-        {
-            return element.GetElementType().ToString();
         }
     }
 }

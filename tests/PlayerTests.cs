@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Ralvitra.Client.Actions;

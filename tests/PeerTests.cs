@@ -55,17 +55,18 @@ namespace Ralvitra.Client.Tests
         /// <summary>
         /// Hands everything sent since the count to a peer's freshly loaded table, as from the other player.
         /// </summary>
-        private static Dictionary<string, string> DeliverToAPeer(int count, Recorder recorder = null)
+        private static Dictionary<string, string> DeliverToAPeer(int count, params string[] events)
         {
             var sent = CapturingConnection.Since(count);
             Stand.LoadTable();
             var peer = Stand.SeatedPeer();
-            using (var events = new Recorder())
+            using (var recorder = new Recorder())
             {
                 foreach (var payload in sent)
                     Stand.Deliver((NotificationCode)payload.Key, peer, payload.Value);
                 Stand.Pump(() => false, 500);
-                if (recorder != null) recorder.Take(events);
+                foreach (var name in events)
+                    Assert.True(recorder.Of(name).Length > 0, name + " did not come");
             }
             return Snapshot(peer.Id);
         }
@@ -115,11 +116,7 @@ namespace Ralvitra.Client.Tests
             Sent(NotificationCode.GameStatusChanged, () => Model.CurrentGame.CurrentParty.Pause());
 
             var expected = Snapshot(Model.CurrentPlayer.Id);
-            var recorder = new Recorder();
-            recorder.Dispose();
-            var got = DeliverToAPeer(count, recorder);
-            foreach (var name in new[] { Events.CursorMoved, Events.ElementAnimationStateChanged, Events.NetworkSoundsPlayed, Events.ChatMessageRecieved, Events.GameStatusChanged })
-                Assert.True(recorder.Of(name).Length > 0, name + " did not come");
+            var got = DeliverToAPeer(count, Events.CursorMoved, Events.ElementAnimationStateChanged, Events.NetworkSoundsPlayed, Events.ChatMessageRecieved, Events.GameStatusChanged);
             Assert.Equal(expected.Where(p => got[p.Key] != p.Value).Select(p => p.Key + ": " + p.Value), expected.Where(p => got[p.Key] != p.Value).Select(p => p.Key + ": " + got[p.Key]));
             // A text status lands on the sender's seat.
             Assert.Equal("Thinking", Model.Seats[1].UserTextStatus.Current.Text);
@@ -155,19 +152,15 @@ namespace Ralvitra.Client.Tests
             Sent(NotificationCode.ElementDragRelease, () => { Stand.Element(1).Select(); Stand.Element(1).DragRelease(); });
             Sent(NotificationCode.AbandonGame, () => new Actions.AbandonGamePartyAction(Model, 100).Execute());
             Sent(NotificationCode.PlayerPromoteToHost, () => peer.PromoteToHost());
-            var recorder = new Recorder();
-            recorder.Dispose();
-            DeliverToAPeer(count, recorder);
+            DeliverToAPeer(count, Events.PlayerEnteredGame, Events.ElementDragRelease, Events.NotifyAbandonGame, Events.AfkStatusSet);
             Assert.Equal(AfkStatus.Away, Model.Players.First(p => p.Id == 2).AfkStatus);
             Assert.Contains(Model.Elements, e => e.GetElementType() == Services.Model.GameElements.GameElementType.Dice && e.State.Position.X == 9);
             Assert.Equal(2L, Model.HostUserId);
-            foreach (var name in new[] { Events.PlayerEnteredGame, Events.ElementDragRelease, Events.NotifyAbandonGame, Events.AfkStatusSet })
-                Assert.True(recorder.Of(name).Length > 0, name + " did not come");
 
             // Table settings come from the host's client, and a reset makes the peer reload.
             Stand.LoadTable();
             peer = Stand.Peer();
-            using (recorder = new Recorder())
+            using (var recorder = new Recorder())
             {
                 Stand.Deliver(NotificationCode.TableSettingsSet, peer, new Hashtable { [ParameterCode.TableSettings] = "{\"AllowManageTurnbased\":true}" });
                 Assert.True(recorder.Await(Events.TableSettingsSet));
@@ -177,7 +170,7 @@ namespace Ralvitra.Client.Tests
                 Sent(NotificationCode.ResetGame, () => Model.CurrentGame.CurrentParty.Reset());
                 Assert.True(recorder.Await(Events.ModelLoaded));
             }
-            using (recorder = new Recorder())
+            using (var recorder = new Recorder())
             {
                 Stand.Deliver(NotificationCode.ResetGame, peer, CapturingConnection.Since(count).Last(s => s.Key == (byte)NotificationCode.ResetGame).Value);
                 Assert.True(recorder.Await(Events.ModelLoaded));

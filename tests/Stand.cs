@@ -185,14 +185,6 @@ namespace Ralvitra.Client.Tests
             lock (_events) return _events.Where(e => e.Name == name).ToArray();
         }
 
-        /// <summary>
-        /// Adds what another recorder saw.
-        /// </summary>
-        public void Take(Recorder other)
-        {
-            lock (_events) _events.AddRange(other._events);
-        }
-
         public bool Await(string name, int milliseconds = 10000)
         {
             return Stand.Pump(() => Of(name).Length > 0, milliseconds);

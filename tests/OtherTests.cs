@@ -42,7 +42,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 Model.SubmitBug("The die is stuck", "frame 12", new byte[] { 137, 80, 78, 71 });
-                Assert.True(Stand.Pump(() => recorder.Of(Events.SystemNotificationRaised).Any(e => ((SystemNotificationData)e.Value).Code == SystemNotificationCode.BugreportSent)));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.BugreportSent).Length > 0));
             }
             Assert.True(Stand.Received("POST support/bugs/submit {\"UserId\":1,\"Message\":\"The die is stuck\""));
         }

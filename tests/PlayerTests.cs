@@ -13,11 +13,6 @@ namespace Ralvitra.Client.Tests
     /// </summary>
     public class PlayerTests : StandTest
     {
-        private static SystemNotificationData[] Notifications(Recorder recorder, SystemNotificationCode code)
-        {
-            return recorder.Of(Events.SystemNotificationRaised).Select(e => (SystemNotificationData)e.Value).Where(n => n.Code == code).ToArray();
-        }
-
         [Fact]
         public void JoiningASeatMovesThePlayer()
         {
@@ -25,7 +20,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 Assert.True(Model.Seats[1].Join());
-                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerTookSeat).Length > 0));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.PlayerTookSeat).Length > 0));
             }
             Assert.Equal(Model.CurrentPlayer.Id, Model.Seats[1].PlayerId);
             Assert.Null(Model.Seats[0].PlayerId);
@@ -91,7 +86,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 seat.UpdateCameraSettings(new Vector3(0, 70, -10), 30, 1, 0);
-                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.CameraSaved).Length > 0));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.CameraSaved).Length > 0));
             }
             Assert.Equal(70f, seat.DefaultCamera.Position.Y);
             Assert.True(Stand.Received("POST setups/11/seat/1/camera/save"));
@@ -152,7 +147,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 Model.CurrentPlayer.Leave();
-                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerLeftSeat).Length > 0));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.PlayerLeftSeat).Length > 0));
             }
             Assert.Null(Model.Seats[0].PlayerId);
             Assert.Null(Model.CurrentPlayer.Seat);
@@ -164,7 +159,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 Model.CurrentPlayer.GetSeatActions(Model.Seats[1]).First(a => a.Type == ActionType.LeaveSeat).Execute();
-                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerKicked).Length > 0));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.PlayerKicked).Length > 0));
             }
             Assert.Null(Model.Seats[1].PlayerId);
         }
@@ -177,7 +172,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 player.SaveCameraPreset(1, new Vector3(1, 2, 3), 30, 2, 90);
-                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.PlayerCameraSaved).Length > 0));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.PlayerCameraSaved).Length > 0));
             }
             Assert.Equal(JTokenType.Object, Stand.Server.Table(100)["Seats"][0]["Cameras"][1].Type);
 
@@ -213,8 +208,8 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 peer.PromoteToHost();
-                Assert.True(Stand.Pump(() => Notifications(recorder, SystemNotificationCode.HostTransfered).Length > 0));
-                Assert.Same(peer, Notifications(recorder, SystemNotificationCode.HostTransfered)[0].Parameters[0]);
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.HostTransfered).Length > 0));
+                Assert.Same(peer, recorder.Notices(SystemNotificationCode.HostTransfered)[0].Parameters[0]);
             }
             Assert.Equal(2L, Model.HostUserId);
             Assert.Equal("Pavel Player", Model.HostUserName);

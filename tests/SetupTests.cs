@@ -28,7 +28,7 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 Model.CurrentPlayer.GetMainActions().First(a => a.Type == ActionType.SaveAndPublishSetup).Execute();
-                Assert.True(Stand.Pump(() => recorder.Of(Events.SystemNotificationRaised).Any(e => ((SystemNotificationData)e.Value).Code == SystemNotificationCode.SetupSavedAndPublished)));
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.SetupSavedAndPublished).Length > 0));
             }
             Assert.Contains(Stand.Server.Requests, r => r.StartsWith("POST setups/11/save") && r.Contains("\"Publish\":true"));
         }

@@ -185,6 +185,14 @@ namespace Ralvitra.Client.Tests
             lock (_events) return _events.Where(e => e.Name == name).ToArray();
         }
 
+        /// <summary>
+        /// The system notifications of one code, in the order they came.
+        /// </summary>
+        public Model.SystemNotificationData[] Notices(Model.SystemNotificationCode code)
+        {
+            return Of(Model.Events.SystemNotificationRaised).Select(e => (Model.SystemNotificationData)e.Value).Where(n => n.Code == code).ToArray();
+        }
+
         public bool Await(string name, int milliseconds = 10000)
         {
             return Stand.Pump(() => Of(name).Length > 0, milliseconds);

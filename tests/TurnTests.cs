@@ -20,7 +20,7 @@ namespace Ralvitra.Client.Tests
                 Model.TurnControl.SwitchStep(1);
                 Assert.True(recorder.Await(Events.UpdateTurnbased));
                 Assert.Equal(1, Model.TurnControl.State.CurrentStepIdx);
-                Assert.Contains(recorder.Of(Events.SystemNotificationRaised), e => ((SystemNotificationData)e.Value).Code == SystemNotificationCode.TurnbasedModeChanged);
+                Assert.NotEmpty(recorder.Notices(SystemNotificationCode.TurnbasedModeChanged));
                 Stand.Pump(() => recorder.Of(Events.UpdateTurnbased).Length >= Model.Seats.Count, 1000);
                 Assert.Equal(Model.Seats, recorder.Of(Events.UpdateTurnbased).Select(e => e.Value).Distinct());
             }

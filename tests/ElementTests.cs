@@ -96,12 +96,26 @@ namespace Ralvitra.Client.Tests
             Assert.True(AwaitSaved(1, "Rotation", JObject.FromObject(new { X = 0f, Y = 90f, Z = 0f })));
 
             var pair = new[] { Stand.Element(2), Stand.Element(3) };
-            Assert.True(Model.DropElements(pair, new[] { new Vector3(8, 0, 8), new Vector3(9, 0, 9) }, new[] { new Vector3(), new Vector3() }));
+            using (var recorder = new Recorder())
+            {
+                Assert.True(Model.DropElements(pair, new[] { new Vector3(8, 0, 8), new Vector3(9, 0, 9) }, new[] { new Vector3(), new Vector3() }));
+                Assert.True(recorder.Await(Events.ElementDropped));
+                Assert.Equal(2, recorder.Of(Events.ElementDropped).Length);
+            }
             Assert.Equal(9f, Stand.Element(3).State.Position.Z);
             Assert.True(AwaitSaved(3, "Position", JObject.FromObject(new { X = 9f, Y = 0f, Z = 9f })));
 
             Assert.Equal(pair, Model.SyncElements(pair, new[] { new Vector3(1, 0, 1), new Vector3(2, 0, 2) }, new[] { new Vector3(), new Vector3() }));
             Assert.Equal(2f, Stand.Element(3).State.Position.X);
+
+            // In the editor a drop of several elements is announced as well.
+            Stand.Load(() => Model.LoadSetup(10));
+            using (var recorder = new Recorder())
+            {
+                Assert.True(Model.DropElements(new[] { Stand.Element(2), Stand.Element(3) }, new[] { new Vector3(8, 0, 8), new Vector3(9, 0, 9) }, new[] { new Vector3(), new Vector3() }));
+                Assert.True(recorder.Await(Events.ElementDropped));
+                Assert.Equal(2, recorder.Of(Events.ElementDropped).Length);
+            }
         }
 
         [Fact]
@@ -132,6 +146,9 @@ namespace Ralvitra.Client.Tests
                 Assert.Equal(1, card.State.BottomFace);
                 Assert.True(card.SetFace(0));
                 Assert.True(recorder.Await(Events.ElementFaceChanged));
+                // The master's echo of one's own request is no second change.
+                Stand.Pump(() => false, 500);
+                Assert.Single(recorder.Of(Events.ElementFaceChanged));
             }
             Assert.Equal(0, card.State.BottomFace);
             Assert.True(AwaitSaved(1, "BottomFace", 0));

@@ -127,6 +127,7 @@ namespace Ralvitra.Client.Tests
             Assert.Null(Model.Seats[0].PlayerId);
             DeliverToAPeer(count);
             Assert.Null(Model.Seats[0].PlayerId);
+            Assert.Null(Model.CurrentPlayer.Seat);
             Stand.LoadTable();
 
             // The master's whole-table sync puts a peer's table right.
@@ -138,6 +139,51 @@ namespace Ralvitra.Client.Tests
             got = DeliverToAPeer(count);
             Assert.Equal(expected["element 1"], got["element 1"]);
             Assert.Equal(expected["element 11"], got["element 11"]);
+        }
+
+        [Fact]
+        public void PeersKeepSeatsSelectionsControlDropsAndTheHost()
+        {
+            Stand.LoadTable();
+            var peer = Stand.SeatedPeer();
+            Assert.Same(Model.Seats[1], peer.Seat);
+
+            // A selection that holds an element the sender had selected already selects the others too.
+            Stand.Deliver(NotificationCode.ElementsSelected, peer, new Hashtable { [ParameterCodes.ElementId] = new[] { 1 }, [ParameterCodes.PlayerId] = new[] { 2 } });
+            Stand.Deliver(NotificationCode.ElementsSelected, peer, new Hashtable { [ParameterCodes.ElementId] = new[] { 2, 1 }, [ParameterCodes.PlayerId] = new[] { 2, 2 } });
+            Assert.Equal(2, Stand.Element(2).SelectedBy);
+
+            // What a leaving player controlled is free again, and the others hear it.
+            Stand.Deliver(NotificationCode.ElementsControlChange, peer, new Hashtable { [NotificationParams.ElementsIdList] = new[] { 4 }, [NotificationParams.ControllerId] = 2 });
+            Assert.Equal(2, Stand.Element(4).ControlledBy);
+            var count = CapturingConnection.Count;
+            Model.LeavePlayer(2);
+            Assert.Null(Stand.Element(4).ControlledBy);
+            Assert.Equal(new[] { 4 }, CapturingConnection.Since(count).Single(s => s.Key == (byte)NotificationCode.ElementsControlChange).Value[NotificationParams.ElementsIdList]);
+
+            // A drop after a control claim reaches the peers with its player.
+            Stand.LoadTable();
+            Stand.SeatedPeer();
+            count = CapturingConnection.Count;
+            Sent(NotificationCode.ElementsControlChange, () => Model.TakeControl(Stand.Element(2), Stand.Element(3)));
+            Sent(NotificationCode.ElementDropped, () => Stand.Element(2).Drop(new Vector3(2, 0, 2), new Vector3()));
+            Sent(NotificationCode.ElementsDropped, () => Model.DropElements(new[] { Stand.Element(3) }, new[] { new Vector3(4, 0, 4) }, new[] { new Vector3() }));
+            Sent(NotificationCode.ElementsControlChange, () => Model.RemoveControl(Stand.Element(2), Stand.Element(3)));
+            var got = DeliverToAPeer(count);
+            Assert.StartsWith("2 0 2 ", got["element 2"]);
+            Assert.StartsWith("4 0 4 ", got["element 3"]);
+
+            // The peers hear from whom the host role went.
+            Stand.LoadTable();
+            Sent(NotificationCode.PlayerPromoteToHost, () => Stand.SeatedPeer().PromoteToHost());
+            var payload = Stand.Sent(NotificationCode.PlayerPromoteToHost);
+            Stand.LoadTable();
+            using (var recorder = new Recorder())
+            {
+                Stand.Deliver(NotificationCode.PlayerPromoteToHost, Stand.SeatedPeer(), payload);
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.HostTransfered).Length > 0));
+                Assert.Same(Model.CurrentPlayer, recorder.Notices(SystemNotificationCode.HostTransfered)[0].Parameters[1]);
+            }
         }
 
         [Fact]

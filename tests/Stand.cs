@@ -90,7 +90,6 @@ namespace Ralvitra.Client.Tests
             var peer = Peer();
             // JoinSeatNotification's keys: the seat position and the player.
             Deliver(NotificationCode.SeatJoined, peer, new Hashtable { [(byte)10] = 2, [(byte)20] = 2 });
-            peer.SetSeat(Model.Seats[1]);
             return peer;
         }
 

@@ -1983,7 +1983,7 @@ namespace Ralvitra.Client {
             EventManager.Instance.Queue(new Events.SeatsRefreshedEvent(this));
         }
 
-        private void UpdatePlayersSeats()
+        internal void UpdatePlayersSeats()
         {
             foreach (var player in players)
             {

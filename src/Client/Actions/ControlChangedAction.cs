@@ -37,6 +37,8 @@ namespace Ralvitra.Client.Actions
 			foreach (var element in controlledElements)
 			{
 				element.ControlledBy = _controllerId;
+				if (_controllerId != null)
+					element.LastControlledPlayer = _controllerId.Value;
 			}
 
 			Config.Instance.Log.DebugFormat("<color=green>Execute ControlChangedAction. Total: '{0}', controllerId '{1}'.</color>", controlledElements.Length, _controllerId);

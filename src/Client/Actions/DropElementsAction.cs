@@ -64,13 +64,13 @@ namespace Ralvitra.Client.Actions
 
 				element.State.Position = _newPosition[i].OptimizeAccuracy(3);
 				element.State.Rotation = _newRotation[i].OptimizeAccuracy(3);
+				EventManager.Instance.Queue(new ElementDroppedEvent(element, model.CurrentPlayer));
 			}
 
 			// Local state is updated in every mode; only Game and DemoGame with a ContentId send
 			// to the server.
 			if ((_model.Mode == ModelMode.Game || _model.Mode == ModelMode.DemoGame) && _model.ContentId != null)
 			{
-				var player = model.CurrentPlayer;
 				var converter = Config.Instance.JsonConverter;
 				var changedElements = new System.Collections.Generic.List<ElementPartyState>();
 
@@ -104,8 +104,6 @@ namespace Ralvitra.Client.Actions
 						Property = ElementProperty.Seat,
 						Value = converter.From(element.State.Seat)
 					});
-
-					EventManager.Instance.Queue(new ElementDroppedEvent(element,player));
 				}
 
                 // One request for all elements, so the server receives the whole drop at once.

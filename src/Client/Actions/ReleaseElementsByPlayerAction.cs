@@ -1,5 +1,6 @@
 using System.Linq;
 using Ralvitra.Services.Model;
+using Ralvitra.Client.Notifications;
 
 namespace Ralvitra.Client.Actions
 {
@@ -25,8 +26,10 @@ namespace Ralvitra.Client.Actions
 			Config.Instance.Log.DebugFormat("ReleaseElementsByPlayerAction. Player '{0}' ({1}).", _player.DisplayName, _player.UniqueId());
 
 			var controlled = _model.Elements.Where(e => e.ControlledBy == _player.Id).ToArray();
-			// A null controller releases control of every element the player held.
-			new ControlChangedAction(_model, null, controlled).Execute();
+			// Every element the player held is released, whoever that player is.
+			foreach (var element in controlled)
+				element.ControlledBy = null;
+			ControlChangedNotification.Instance.Notify(controlled, null);
 
 			var selected = _model.Elements.Where(e => e.SelectedBy == _player.Id).ToArray();
 			new DeselectElementsAction(selected).Execute();

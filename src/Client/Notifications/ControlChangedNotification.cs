@@ -41,6 +41,8 @@ namespace Ralvitra.Client.Notifications
 					EventManager.Instance.Queue(new AbortControlEvent(element, player));
 				}
                 element.ControlledBy = controllerId;
+				if (controllerId != null)
+					element.LastControlledPlayer = controllerId.Value;
 				EventManager.Instance.Queue(new ElementControlEvent(element, player));
 			}
 		}

@@ -36,6 +36,7 @@ namespace Ralvitra.Client.Notifications
 
 		    newPlayerSeat.PlayerId = playerId;
 		    if (prevPlayerSeat != null) prevPlayerSeat.PlayerId = null; 
+		    model.UpdatePlayersSeats();
 
             if (model.Players.Any(p => p.Id == playerId))
             {

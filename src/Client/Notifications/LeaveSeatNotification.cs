@@ -32,6 +32,7 @@ namespace Ralvitra.Client.Notifications
 
             // update model
             seat.PlayerId = null;
+            model.UpdatePlayersSeats();
             
             int playerId = (int)data[(byte)NotificationParameterCode.SeatPlayerId];
             Player leavedPlayer = model.Players.FirstOrDefault(p => p.Id == playerId); 

@@ -9,7 +9,7 @@ namespace Ralvitra.Client.Notifications
         public const byte ElementId = ParameterCode.Element;
         public const byte ElementIds = 11;
         public const byte PlayerId = ParameterCode.Player;
-        public const byte PlayerControlledId = 24;
+        public const byte PlayerControlledId = ParameterCode.RequestingPlayer;
         public const byte Position = ParameterCode.Position;
         public const byte Rotation = ParameterCode.Rotation;
         public const byte Face = ParameterCode.BottomFace;

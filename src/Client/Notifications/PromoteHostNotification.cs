@@ -28,6 +28,7 @@ namespace Ralvitra.Client.Notifications
                 return;           
 
             int? newHostId = data.Contains(ParameterCodes.PlayerId) ? (int?)data[ParameterCodes.PlayerId] : null;
+            var previousHosts = model.Players.Where(p => p.Host && p.Id != newHostId).ToArray();
             model.HostUserId = newHostId;
             model.HostUserName = "";
             Player newHostPlayer = newHostId.HasValue ? model.Players.FirstOrDefault(p => p.Id == newHostId.Value) : null;
@@ -40,7 +41,7 @@ namespace Ralvitra.Client.Notifications
 
             }
 
-            foreach (Player p in model.Players.Where(p => p.Host && p.Id != newHostId))
+            foreach (Player p in previousHosts)
             {
                 if (p.Seat != null)
                     EventManager.Instance.Queue(new SeatUpdatedEvent(p.Seat));

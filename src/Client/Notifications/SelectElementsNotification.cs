@@ -42,7 +42,7 @@ namespace Ralvitra.Client.Notifications
                 int? playerId = playerIds[i] == 0 ? (int?)null : playerIds[i];
 
                 if (element.SelectedBy == playerId || element.ControlledBy != null && element.ControlledBy != playerId)
-                    return;
+                    continue;
 
                 element.SelectedBy = playerId;
 

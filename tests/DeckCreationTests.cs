@@ -59,7 +59,7 @@ namespace Ralvitra.Client.Tests
             {
                 using (var recorder = new Recorder())
                 {
-                    var temporaryId = Model.RequestCreateDeck(new[] { 1, 2 }, new Vector3(30, 0, 0), new Vector3(), 0);
+                    var temporaryId = Stand.Answered(() => Model.RequestCreateDeck(new[] { 1, 2 }, new Vector3(30, 0, 0), new Vector3(), 0));
                     Assert.True(recorder.Await(Events.DeckInvalidate));
                     Assert.Null(Model.ElementById(temporaryId));
                 }

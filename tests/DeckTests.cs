@@ -23,21 +23,21 @@ namespace Ralvitra.Client.Tests
             var deck = (Deck)Stand.Element(7);
             using (var recorder = new Recorder())
             {
-                Assert.True(deck.Push(Stand.Element(1)));
+                Assert.True(Stand.Answered(() => deck.Push(Stand.Element(1))));
                 Assert.True(recorder.Await(Events.DeckPushed));
                 Assert.Equal(3, deck.Count);
                 Assert.Equal(7, Stand.Element(1).State.DeckId);
 
-                Assert.True(deck.PushToBack(Stand.Element(2)));
+                Assert.True(Stand.Answered(() => deck.PushToBack(Stand.Element(2))));
                 Assert.Equal(2, deck.DeckState.Elements.Last());
 
                 var top = deck.DeckState.Elements[0];
-                Assert.Equal(new[] { top }, deck.Pop());
+                Assert.Equal(new[] { top }, Stand.Answered(() => deck.Pop()));
                 Assert.True(recorder.Await(Events.DeckPop));
                 Assert.Null(Stand.Element(top).State.DeckId);
 
-                Assert.Equal(new[] { 2 }, deck.PopNFromBack(1));
-                Assert.True(deck.Shuffle());
+                Assert.Equal(new[] { 2 }, Stand.Answered(() => deck.PopNFromBack(1)));
+                Assert.True(Stand.Answered(() => deck.Shuffle()));
                 Assert.True(recorder.Await(Events.DeckShuffled));
             }
             Assert.Equal(2, deck.Count);
@@ -56,11 +56,11 @@ namespace Ralvitra.Client.Tests
             using (var recorder = new Recorder())
             {
                 Assert.True(bag.CanPush(Stand.Element(11)));
-                Assert.True(bag.Push(Stand.Element(11)));
+                Assert.True(Stand.Answered(() => bag.Push(Stand.Element(11))));
                 Assert.True(recorder.Await(Events.ContainerPushed));
                 Assert.Equal(3, bag.Count);
 
-                var taken = bag.Pop();
+                var taken = Stand.Answered(() => bag.Pop());
                 Assert.Single(taken);
                 Assert.True(recorder.Await(Events.ContainerPop));
                 Assert.Null(Stand.Element(taken[0]).State.DeckId);

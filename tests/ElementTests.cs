@@ -141,7 +141,7 @@ namespace Ralvitra.Client.Tests
             var card = Stand.Element(1);
             using (var recorder = new Recorder())
             {
-                Assert.True(card.Flip(1));
+                Assert.True(Stand.Answered(() => card.Flip(1)));
                 Assert.True(recorder.Await(Events.ElementFlipped));
                 Assert.Equal(1, card.State.BottomFace);
                 Assert.True(card.SetFace(0));

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Services.Model;
@@ -85,7 +86,9 @@ namespace Ralvitra.Client.Tests
         public void ReloadSwitchAndUnloadTalkToTheSession()
         {
             Stand.LoadTable();
-            Assert.True(Stand.Received("POST users/current/session/ping"));
+            // The last ping starts at tick 0 and the tick count is the machine's uptime: within its
+            // first three minutes up, the first ping waits until then.
+            Assert.True(Stand.Received("POST users/current/session/ping", Math.Max(5000, 185000 - Environment.TickCount)));
             Stand.Element(1).State.Position = new Vector3(1, 1, 1);
 
             Stand.Load(() => Model.ReloadCurrentTable());

@@ -41,7 +41,7 @@ namespace Ralvitra.Client.Tests
             // A playing party cannot be started again.
             Assert.False(Party.Start());
 
-            Assert.True(Party.Finish());
+            Assert.True(Stand.Answered(() => Party.Finish()));
             Assert.True(Stand.Pump(() => ServerStatus() == (int)GamePartyStatus.Scoring));
             Assert.True(Party.ConfirmFinish(new[] { new GamePartyScore { Score = 12, Place = 1, Seat = SeatColor.Blue } }));
             Assert.True(AwaitStatus(GamePartyStatus.Finished));

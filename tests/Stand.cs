@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Ralvitra.Client.Notifications;
 using Ralvitra.Example;
 using Ralvitra.Services.Model;
@@ -24,7 +25,7 @@ namespace Ralvitra.Client.Tests
         static Stand()
         {
             // The web client blocks a pool thread per request; the stand-in answers on pool threads too.
-            System.Threading.ThreadPool.SetMinThreads(32, 32);
+            ThreadPool.SetMinThreads(32, 32);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -33,21 +34,43 @@ namespace Ralvitra.Client.Tests
             Server = new ApiServer(port);
             Server.Start();
             Host.Configure(Server.Url, new ConsoleLogger());
+            WebClientFactory.Instance.OnBeforeRequest += (s, e) => Interlocked.Increment(ref Underway.Requests);
+            WebClientFactory.Instance.OnAfterRequest += (s, e) => Interlocked.Decrement(ref Underway.Requests);
             Config.Instance.ConnectionFactory = new CapturingConnectionFactory();
             if (!Host.SignIn("hanna", "secret")) throw new InvalidOperationException("The stand-in refused the sign-in.");
             Load(() => Model.LoadTable(100));
         }
 
+        /// <summary>
+        /// The web requests underway. It stands apart from Stand: the pool threads count while Stand's
+        /// own setup waits for their answers.
+        /// </summary>
+        private static class Underway
+        {
+            public static int Requests;
+        }
+
         public static Model Model { get { return Host.Model; } }
 
         /// <summary>
-        /// The stand-in back to its data files, then the load and Model.Start().
+        /// The stand-in back to its data files, then the load and Model.Start(). A request of the last test
+        /// still underway is waited out first: it would land on the fresh table.
         /// </summary>
         public static void Load(Action load)
         {
+            Assert.True(Pump(Settled), "The last test's requests did not end");
             Server.Reset();
             EventManager.Instance.ProcessQueue();
             Assert.True(Host.Load(load), "Model.Loaded did not come");
+        }
+
+        /// <summary>
+        /// No web request queued or underway. The web client runs each request and its answer's handlers
+        /// on a pool thread of its own, so a request made at once after another may overtake it.
+        /// </summary>
+        private static bool Settled()
+        {
+            return Underway.Requests == 0 && ThreadPool.PendingWorkItemCount == 0;
         }
 
         public static void LoadTable()
@@ -66,6 +89,17 @@ namespace Ralvitra.Client.Tests
         public static bool Received(string request, int milliseconds = 5000)
         {
             return Pump(() => Server.Requests.Any(r => r.StartsWith(request)), milliseconds);
+        }
+
+        /// <summary>
+        /// Runs a step that sends a request and waits until the stand-in got it and its answer was handled.
+        /// </summary>
+        public static T Answered<T>(Func<T> step)
+        {
+            var count = Server.Requests.Length;
+            var result = step();
+            Assert.True(Pump(() => Server.Requests.Length > count && Settled()), "The request was not answered");
+            return result;
         }
 
         public static Element Element(int id)

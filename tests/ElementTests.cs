@@ -132,6 +132,11 @@ namespace Ralvitra.Client.Tests
             Assert.True(die.State.SimulatePhysics);
             die.StopSimulation();
             Assert.False(die.State.SimulatePhysics);
+
+            // An empty entry among the elements is passed over.
+            Assert.True(Model.SimulatePhysics(die));
+            Assert.True(Model.StopPhysics(die, null));
+            Assert.False(die.State.SimulatePhysics);
         }
 
         [Fact]
@@ -200,6 +205,12 @@ namespace Ralvitra.Client.Tests
             Assert.True(AwaitSaved(1, "IsVisible", false));
             Assert.True(card.Show());
             Assert.True(card.IsVisible);
+            Assert.True(AwaitSaved(1, "IsVisible", true));
+
+            // Hidden for the others only: the server keeps it hidden, this player still sees it.
+            Assert.True(card.Hide(true));
+            Assert.True(card.IsVisible);
+            Assert.True(AwaitSaved(1, "IsVisible", false));
         }
 
         [Fact]
@@ -282,6 +293,13 @@ namespace Ralvitra.Client.Tests
                 Assert.True(recorder.Await(Events.ElementRemoved));
             }
             Assert.DoesNotContain(Model.Elements, e => e.Id == 2);
+
+            // A deck and a bag whose lists were never set are removed as well.
+            ((Deck)Stand.Element(7)).DeckState.Elements = null;
+            ((Bag)Stand.Element(10)).ContainerState.Elements = null;
+            Assert.True(Stand.Element(7).Remove());
+            Assert.True(Stand.Element(10).Remove());
+            Assert.DoesNotContain(Model.Elements, e => e.Id == 7 || e.Id == 10);
 
             using (var recorder = new Recorder())
             {

@@ -1,6 +1,7 @@
 using System.Linq;
 using Ralvitra.Client.Actions;
 using Ralvitra.Client.Notifications;
+using Ralvitra.Example;
 using Ralvitra.Services.Model;
 using Xunit;
 using static Ralvitra.Client.Model;
@@ -49,6 +50,24 @@ namespace Ralvitra.Client.Tests
 
             Assert.True(Model.CurrentGame.Start());
             Assert.True(AwaitStatus(GamePartyStatus.Playing));
+
+            // A finish that fails leaves a status it never changed as it was.
+            Model.Setup.FinishMode = GameFinishMode.None;
+            Stand.Server.SignOut();
+            try
+            {
+                Assert.True(Stand.Answered(() => Party.Finish()));
+            }
+            finally
+            {
+                Assert.True(Host.SignIn("hanna", "secret"));
+            }
+            Assert.Equal(GamePartyStatus.Playing, Party.Status);
+
+            // A reply that finds no party sets one up.
+            Model.CurrentGame.InitializeParty(null, GamePartyStatus.Unknown, System.DateTime.UtcNow, null);
+            new ConfirmFinishGamePartyAction(Model, 100).Execute();
+            Assert.True(AwaitStatus(GamePartyStatus.Finished));
         }
 
         [Fact]

@@ -30,9 +30,8 @@ namespace Ralvitra.Client.Actions
 
         protected virtual void ProccessSucceed(ApiResponse response)
         {
-            // The old status is read before the checks, so CurrentGame and CurrentParty must not
-            // be null here.
-            var oldStatus = _model.CurrentGame.CurrentParty.Status;
+            // With no current game or party the old status counts as Unknown.
+            var oldStatus = _model.CurrentGame != null && _model.CurrentGame.CurrentParty != null ? _model.CurrentGame.CurrentParty.Status : Ralvitra.Services.Model.GamePartyStatus.Unknown;
 
             // Responses for another table are ignored, so a stale reply cannot overwrite the
             // current party.

@@ -54,7 +54,7 @@ namespace Ralvitra.Client.Actions
                     {
                         GameSetupElementId = _element.Id,
                         Property = ElementProperty.IsVisible,
-                        Value = json.From(_element.IsVisible)
+                        Value = json.From(_isVisible)
                     });
 
                 var client = _element.Model.ContentId.Value.UpdateGamePartyElements(values.ToArray());

@@ -32,9 +32,8 @@ namespace Ralvitra.Client.Actions
         {
             var client = (IWebClient)sender;
             var response = client.Result<ApiResponse>();
-            // Assumes a non-null result; a null response would throw here before processing.
             Config.Instance.Log.DebugFormat("Confirm finish game party by table: '{0}', status: '{1}'",
-                _tableId, response.Status);
+                _tableId, response?.Status);
 
             this.ProccessSucceed(response);
         }

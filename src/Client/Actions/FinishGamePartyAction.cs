@@ -12,7 +12,7 @@ namespace Ralvitra.Client.Actions
 	/// </summary>
 	internal class FinishGamePartyAction : BaseGamePartyAction
 	{
-		private GamePartyStatus _prevStatus;
+		private GamePartyStatus? _prevStatus;
 
 		public FinishGamePartyAction(Model model, long tableId)
 			: base(model, tableId, ActionType.FinishGame)
@@ -45,21 +45,20 @@ namespace Ralvitra.Client.Actions
 			IWebClient client = (IWebClient)sender;
 			var response = client.Result<ApiResponse>();
 
-			// Dereferences response without a null check; a null result throws here.
-			Config.Instance.Log.DebugFormat("Finish game party by table: '{0}', status: '{1}'", _tableId, response.Status);
+			Config.Instance.Log.DebugFormat("Finish game party by table: '{0}', status: '{1}'", _tableId, response?.Status);
 			ProccessSucceed(response);
 		}
 
 		/// <summary>
-		/// Rolls the party status back to the saved value and informs listeners.
+		/// Rolls the party status back to the saved value, if one was saved, and informs listeners.
 		/// </summary>
 		private void FinishGameParty_OnError(object sender, EventArgs e)
 		{
 			IWebClient client = (IWebClient)sender;
 
-			if (_model.CurrentGame != null && _model.CurrentGame.CurrentParty != null)
+			if (_prevStatus.HasValue && _model.CurrentGame != null && _model.CurrentGame.CurrentParty != null)
 			{
-				_model.CurrentGame.CurrentParty.Status = _prevStatus;
+				_model.CurrentGame.CurrentParty.Status = _prevStatus.Value;
 				EventManager.Instance.Queue(new GameStatusChangedEvent(_model.CurrentGame, _model.CurrentPlayer));
 			}
 

@@ -43,7 +43,7 @@ namespace Ralvitra.Client.Actions
 						return;
 					// ToArray takes a snapshot because RemoveElementInternal may change the deck's
 					// element list during the loop.
-					foreach (var id in deck.DeckState.Elements.ToArray())
+					foreach (var id in (deck.DeckState.Elements ?? new int[0]).ToArray())
 					{
 						var child = _model.ElementById(id);
 						if (child == null)
@@ -56,7 +56,7 @@ namespace Ralvitra.Client.Actions
 				if (isContainer)
 				{
 					var container = _element as ContainerBase;
-					foreach (var id in container.ContainerState.Elements.ToArray())
+					foreach (var id in (container.ContainerState.Elements ?? new int[0]).ToArray())
 					{
 						var child = _model.ElementById(id);
 						if (child == null)

@@ -21,7 +21,7 @@ namespace Ralvitra.Client.Actions
 			if (elements == null) throw new ArgumentNullException("elements");
 
 		    _model = model;
-			_elements = elements;
+			_elements = Array.FindAll(elements, e => e != null);
 		    _doSimulation = doSimulation;
 	        _reliable = reliable;
 		}

@@ -48,6 +48,11 @@ namespace Ralvitra.Client.Tests
             Assert.True(Host.Load(() => Model.ReloadCurrentTable()));
             Assert.Equal(new[] { 1, 2 }, ((Deck)Stand.Element(5000)).DeckState.Elements);
             Assert.Equal(5000, Stand.Element(2).State.DeckId);
+
+            // No deck is made of an element that is not on the table.
+            var count = Model.Elements.Count;
+            Model.RequestCreateDeck(new[] { 4242 }, new Vector3(), new Vector3(), 0);
+            Assert.Equal(count, Model.Elements.Count);
         }
 
         [Fact]

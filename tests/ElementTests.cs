@@ -250,6 +250,10 @@ namespace Ralvitra.Client.Tests
             Assert.True(season.AllowRandomize());
             season.Randomize();
             Assert.InRange(season.CounterState.CounterValue, 0, 2);
+
+            // A picture counter without slides slides nowhere.
+            season.Manifest.PictureCounterInfo.Slides = new SlideInfo[0];
+            Assert.True(System.Threading.Tasks.Task.Run(() => season.Slide()).Wait(5000));
         }
 
         [Fact]

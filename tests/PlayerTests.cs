@@ -75,6 +75,10 @@ namespace Ralvitra.Client.Tests
 
             Assert.True(seat.AddElements(Stand.Element(2)));
             Assert.True(seat.StartTransferToTable(Stand.Element(2)));
+
+            // An element named twice goes into the hand once.
+            Assert.True(seat.AddElements(Stand.Element(4), Stand.Element(4)));
+            Assert.Single(seat.Elements, e => e.Id == 4);
             Model.HiddenAreaTransferElements(new[] { Stand.Element(3) });
         }
 

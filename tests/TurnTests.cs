@@ -52,6 +52,11 @@ namespace Ralvitra.Client.Tests
             Model.TurnControl.PassToRandom();
             Assert.True(Stand.Received("POST tables/100/party/current/turn", 1000));
             Assert.Contains(state.CurrentPlayerColor, new[] { SeatColor.Blue, SeatColor.Red });
+
+            // A turn of a colour no seat has is left as it is when the seats change.
+            state.CurrentPlayerColor = SeatColor.Green;
+            Model.TurnControl.CheckPlayerAction();
+            Assert.Equal(SeatColor.Green, state.CurrentPlayerColor);
         }
 
         [Fact]

@@ -215,8 +215,8 @@ namespace Ralvitra.Client
 
         public bool IsElementsAllowShuffle()
         {
-            // The check passes for Game mode and for any mode other than Demo and DemoGame; only
-            // the two demo modes skip the per-card check and always allow shuffling.
+            // The per-card check runs in the play modes, Game, Demo and DemoGame; Setup and Preview
+            // skip it and always allow shuffling.
             if (!(Model.Mode != Services.Model.ModelMode.Demo && Model.Mode != Services.Model.ModelMode.DemoGame) || Model.Mode == Services.Model.ModelMode.Game)
             {
                 var elements = LoadElementsCache();

@@ -72,7 +72,7 @@ namespace Ralvitra.Client
 
             // Winding-angle test: the signed angles sum to about 2π when the point is inside and
             // to about 0 when it is outside.
-            return Math.Abs(angle) > 0.000001f;
+            return Math.Abs(angle) > Math.PI;
         }
 
         /// <summary>

@@ -2476,10 +2476,11 @@ namespace Ralvitra.Client {
             }
 
             /// <summary>
-            /// Errors are ignored here, so a failed lookup neither raises the event nor loads the
-            /// table.
+            /// A failed lookup goes on with the current address, as when there is no API call to make.
             /// </summary>
-            private void GetServerUrl_OnError(object sender, EventArgs e) {}
+            private void GetServerUrl_OnError(object sender, EventArgs e) {
+                Reload();
+            }
         }
 
         /// <summary>
@@ -2924,6 +2925,8 @@ namespace Ralvitra.Client {
                                 if (_rotation != null) element.State.Rotation = _rotation.OptimizeAccuracy();
                                 if (frontMagneticPoints != null) element.MagneticPoints = frontMagneticPoints;
                             });
+
+                            if (addedElement == null) continue;
 
                             if (addedElement.GetElementType() == GameElementType.HiddenAreas && seat != null)
                             {
@@ -3433,16 +3436,18 @@ namespace Ralvitra.Client {
             }
 
             /// <summary>
-            /// CreateLocalDeck can return null, which would throw on the next line.
+            /// CreateLocalDeck returns null when the first element is not found; then nothing is
+            /// announced.
             /// </summary>
             public void Execute() {
                 if (_elements == null || _elements.Length == 0) return;
 
                 Config.Instance.Log.Debug("Create local deck with id: " + _modelId);
                 _deck = _model.CreateLocalDeck(_modelId, null, _elements, _position, _rotation, _bottomFace, _model.CurrentPlayer);
-                var first = _model.ElementById(_deck.DeckState.Elements[0]);
+                if (_deck == null) return;
+                var first = _deck.DeckState.Elements.Length > 0 ? _model.ElementById(_deck.DeckState.Elements[0]) : null;
                 Config.Instance.Log.Debug(string.Format("Created local deck with id '{0}', elements deck id '{1}', position '{2}'.",
-                    _deck, first.State.DeckId, _position));
+                    _deck, first?.State.DeckId, _position));
                 
                 Ralvitra.Client.Notifications.MasterCreateDeckNotification.Instance.Notify(_deck);
             }

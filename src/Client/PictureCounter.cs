@@ -13,10 +13,12 @@ namespace Ralvitra.Client
 
         /// <summary>
         /// Wraps any integer into 0..Count-1 before storing, e.g. with Count 4, -1 becomes 3 and 9
-        /// becomes 1. With Count 0 the first loop never ends for a negative value.
+        /// becomes 1. With Count 0 there is no slide and nothing is set.
         /// </summary>
         public override void SetValue(int newValue)
         {
+            if (Count == 0) return;
+
             while (newValue < 0)
                 newValue += Count;
 
@@ -43,10 +45,12 @@ namespace Ralvitra.Client
 
         /// <summary>
         /// Clamps the index into range instead of throwing, so -5 yields the first slide and a
-        /// too-large index the last.
+        /// too-large index the last; with no slides it gives null.
         /// </summary>
         public SlideInfo GetSlide(int index)
         {
+            if (Count == 0) return null;
+
             if (index < 0)
                 index = 0;
 
@@ -58,6 +62,8 @@ namespace Ralvitra.Client
 
         public AtlasInfo GetAtlasForSlide(int index)
         {
+            if (Count == 0) return null;
+
             if (index < 0)
                 index = 0;
 

@@ -149,10 +149,8 @@ namespace Ralvitra.Client
 		public void PromoteToHost()
 		{
 			//selected player is allready host
-			if(Id == _model.CurrentPlayer.Id) return;
+			if(Id == _model?.CurrentPlayer?.Id) return;
 
-			// The guard comes after _model.CurrentPlayer has already been read, so a disposed
-			// player throws before reaching it.
 			if(_model != null)
 				new PromoteHostAction(this).Execute();
 

@@ -32,7 +32,7 @@ namespace Ralvitra.Client
 
         public ManifestInfo GetElementManifest()
         {
-            if (Model == null)
+            if (Model == null || Manifest.RandomElementInfo == null)
                 return null;
 
             // Only the first listed element id is used; with an empty list the lookup searches for

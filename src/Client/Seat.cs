@@ -297,9 +297,8 @@ namespace Ralvitra.Client
 
             foreach (var element in elements)
             {
-                // Skips an element only when it belongs to another model and is already here;
-                // others are added even if present.
-                if (element.Model != Model && _elements.Contains(element))
+                // Skips an element that belongs to another model or is already here.
+                if (element.Model != Model || _elements.Contains(element))
                 {
                     continue;
                 }

@@ -52,7 +52,7 @@ namespace Ralvitra.Client
             {
                 Seat currentSeat = GetSeat(State.CurrentPlayerColor);
 
-                if (!currentSeat.HasPlayer())
+                if (currentSeat != null && !currentSeat.HasPlayer())
                     EndTurn();
             }
         }

@@ -126,6 +126,7 @@ namespace Ralvitra.Services.Model
                 var filename = Path.GetFileNameWithoutExtension(manifest.Prefab.Uri);
                 var name = manifest.Prefab.Name.ToLowerInvariant().Trim();
                 var fullname = $"{filename}.{name}";
+                var found = false;
 
                 foreach( var pair in PrefabBoundingBoxes)
                 {
@@ -134,19 +135,21 @@ namespace Ralvitra.Services.Model
                     if (fullname.StartsWith(pair.Key, StringComparison.InvariantCultureIgnoreCase))
                     {
                         manifest.BoundingBox = pair.Value;
+                        found = true;
                         break;
                     }
 
                     if (name.StartsWith(pair.Key, StringComparison.InvariantCultureIgnoreCase))
                     {
                         manifest.BoundingBox = pair.Value;
+                        found = true;
                         break;
                     }
                 }
 
-                // Scale is applied only when it is neither 1 nor 0. Example: box (2, 2, 2) at
-                // scale 1.5 becomes (3, 3, 3).
-                if (Math.Abs(manifest.Scale - 1d) > 0d &&
+                // Scale is applied to a box from the table only, when it is neither 1 nor 0, so a
+                // second call gives the same box. Example: box (2, 2, 2) at scale 1.5 becomes (3, 3, 3).
+                if (found && Math.Abs(manifest.Scale - 1d) > 0d &&
                     Math.Abs(manifest.Scale) > 0f)
                 {
                     var newX = manifest.BoundingBox.X * manifest.Scale;
@@ -183,8 +186,8 @@ namespace Ralvitra.Services.Model
             if (CanCombineToDeck(source, target))
                 return true;
 
-            // AdaptBoundingBox changes both manifests in place, so calling this rewrites their
-            // BoundingBox values and applies Scale again each time.
+            // AdaptBoundingBox changes both manifests in place; a box from the table is set afresh
+            // and scaled each time, any other box is left as it is.
             var sourceBoundingBox = source.AdaptBoundingBox().BoundingBox;
             var targetBoundingBox = target.AdaptBoundingBox().BoundingBox;
 

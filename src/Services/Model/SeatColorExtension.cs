@@ -15,7 +15,7 @@ namespace Ralvitra.Services.Model
 
         /// <summary>
         /// Returns the first colour in declaration order that is not busy. A null list counts as
-        /// empty, and duplicates are removed so that a repeated colour is not counted twice. When
+        /// empty, and Unknown and duplicates are removed so that neither counts as a busy colour. When
         /// every colour is taken it returns Unknown.
         /// </summary>
         public static SeatColor NextFreeColor(SeatColor[] busyColors)
@@ -23,7 +23,7 @@ namespace Ralvitra.Services.Model
             if (busyColors == null)
                 busyColors = new SeatColor[] { };
 
-            busyColors = busyColors.Distinct().ToArray();
+            busyColors = busyColors.Where(x => x != SeatColor.Unknown).Distinct().ToArray();
 
             if (busyColors.Length == (int)LastColor)
                 return SeatColor.Unknown;

@@ -164,6 +164,8 @@ namespace Ralvitra.Client.Tests
                 Assert.Equal(new[] { ConnectionNotification.Disconnected, ConnectionNotification.ReconnectedLite }, states);
             }
             Assert.NotSame(first, Model.Connection);
+            // The closed connection still takes a notification to all.
+            first.Notify((byte)Notifications.NotificationCode.ElementFlipped, new System.Collections.Hashtable(), true, true);
 
             using (var recorder = new Recorder())
             {

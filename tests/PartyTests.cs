@@ -99,6 +99,15 @@ namespace Ralvitra.Client.Tests
             }
             Assert.True(Stand.Received("POST tables/100/abandon"));
 
+            // A player who is not the master only announces the restart.
+            Model.CurrentPlayer.IsMaster = false;
+            using (var recorder = new Recorder())
+            {
+                new RestartGamePartyAction(Model, 100).Execute();
+                Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.GameChanged).Length > 0));
+                Assert.IsType<System.DateTime>(recorder.Notices(SystemNotificationCode.GameChanged)[0].Parameters[1]);
+            }
+
             Stand.Load(() => Model.LoadDemo(100));
             var restart = Model.CurrentPlayer.GetMainActions().First(a => a.Type == ActionType.RestartGame);
             using (var recorder = new Recorder())

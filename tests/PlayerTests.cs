@@ -152,6 +152,7 @@ namespace Ralvitra.Client.Tests
             {
                 Model.CurrentPlayer.Leave();
                 Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.PlayerLeftSeat).Length > 0));
+                Assert.IsType<System.DateTime>(recorder.Notices(SystemNotificationCode.PlayerLeftSeat)[0].Parameters[2]);
             }
             Assert.Null(Model.Seats[0].PlayerId);
             Assert.Null(Model.CurrentPlayer.Seat);
@@ -164,6 +165,7 @@ namespace Ralvitra.Client.Tests
             {
                 Model.CurrentPlayer.GetSeatActions(Model.Seats[1]).First(a => a.Type == ActionType.LeaveSeat).Execute();
                 Assert.True(Stand.Pump(() => recorder.Notices(SystemNotificationCode.PlayerKicked).Length > 0));
+                Assert.IsType<System.DateTime>(recorder.Notices(SystemNotificationCode.PlayerKicked)[0].Parameters[1]);
             }
             Assert.Null(Model.Seats[1].PlayerId);
         }

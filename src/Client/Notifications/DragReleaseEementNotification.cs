@@ -32,7 +32,7 @@ namespace Ralvitra.Client.Notifications
 
         public void Notify(Element element)
         {
-            if (element == null) return;
+            if (element == null || element.Model == null) return;
             // all actions go for all players, we shoul notify self
             EventManager.Instance.Queue(new ElementDragReleaseEvent(element, element.Model.CurrentPlayer));
 

@@ -75,7 +75,7 @@ namespace Ralvitra.Client.Notifications
                 parameters[(byte)NotificationParameterCode.IsForced] = isForced;
                 parameters[(byte)NotificationParameterCode.ServerTicks] = DateTime.UtcNow.Ticks;
            
-                var serverDateTime = DateTime.UtcNow.Ticks;
+                var serverDateTime = DateTime.UtcNow;
                     
         
                 seat.Model.Connection.Notify((byte)Notification, parameters, true);

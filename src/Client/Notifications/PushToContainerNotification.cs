@@ -74,7 +74,7 @@ namespace Ralvitra.Client.Notifications
         /// <param name="modelIds">Array of elements to push.</param>
         public void Notify(ContainerBase container, int[] modelIds)
         {
-            if (container == null || modelIds == null || modelIds.Length == 0)
+            if (container == null || container.Model == null || modelIds == null || modelIds.Length == 0)
                 return;
 
             EventManager.Instance.Raise(new ContainerPushedEvent(container, container.Model.ElementsById(modelIds), container.Model.CurrentPlayer));

@@ -75,7 +75,7 @@ namespace Ralvitra.Client.Notifications
         /// <param name="modelIds">Array of elements to push.</param>
         public void Notify(Deck deck, int[] modelIds, bool toBack = false)
         {
-            if (deck == null || modelIds == null || modelIds.Length == 0)
+            if (deck == null || deck.Model == null || modelIds == null || modelIds.Length == 0)
                 return;
             
             EventManager.Instance.Raise(new DeckPushedEvent(deck, deck.Model.ElementsById(modelIds), deck.Model.CurrentPlayer));

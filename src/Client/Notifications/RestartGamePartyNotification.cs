@@ -88,7 +88,7 @@ namespace Ralvitra.Client.Notifications
                 model.Connection.Notify((byte)this.Notification, data, true);
 
                 if (model.Mode == ModelMode.Game)
-                    EventManager.Instance.Queue(new SystemNotificationEvent(SystemNotification, new object[] { model.CurrentPlayer, DateTime.Now.Ticks }));      
+                    EventManager.Instance.Queue(new SystemNotificationEvent(SystemNotification, new object[] { model.CurrentPlayer, DateTime.Now }));      
             }
         }
 

@@ -49,7 +49,7 @@ namespace Ralvitra.Client.Notifications
 
         public void Notify(Element element)
         {
-            if (element == null)
+            if (element == null || element.Model == null)
                 return;
 
             // notify local controller

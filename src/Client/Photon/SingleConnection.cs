@@ -35,7 +35,7 @@ namespace Ralvitra.Client.Photon
 
 		public override void Close()
 		{
-			// After Close, Notify with sendAll set passes a null model to the handlers.
+			// After Close, Notify with sendAll set passes a null player to the handlers.
 			_model = null;
 		}
 
@@ -60,7 +60,7 @@ namespace Ralvitra.Client.Photon
 		{
 			if (sendAll)
 			{
-				_handlers.Handle(eventCode, _model.CurrentPlayer, data);
+				_handlers.Handle(eventCode, _model?.CurrentPlayer, data);
 			}
 		}
 

@@ -134,7 +134,8 @@ namespace Ralvitra.Client.Tests
             Assert.False(die.State.SimulatePhysics);
 
             // An empty entry among the elements is passed over.
-            Assert.True(Model.SimulatePhysics(die));
+            Assert.True(Model.SimulatePhysics(die, null));
+            Assert.True(die.State.SimulatePhysics);
             Assert.True(Model.StopPhysics(die, null));
             Assert.False(die.State.SimulatePhysics);
         }

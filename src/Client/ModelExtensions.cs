@@ -444,8 +444,8 @@ namespace Ralvitra.Client
             if (model == null || elements == null || elements.Length == 0)
                 return false;
 
-            // Elements already controlled by someone are left out of the simulation.
-            var allowed = elements.Where(t => !t.ControlledBy.HasValue).ToArray();
+            // Empty entries and elements already controlled by someone are left out of the simulation.
+            var allowed = elements.Where(t => t != null && !t.ControlledBy.HasValue).ToArray();
             // The logged count is the number passed in, before controlled elements are filtered
             // out.
             Config.Instance.Log.DebugFormat("Simulate physics. Elements count: '{0}'", elements.Length);

@@ -59,8 +59,7 @@ namespace Ralvitra.Client.Tests
         public void AFailedIdRequestDropsTheTemporaryDeck()
         {
             Stand.LoadTable();
-            Stand.Server.SignOut();
-            try
+            Stand.SignedOut(() =>
             {
                 using (var recorder = new Recorder())
                 {
@@ -70,11 +69,7 @@ namespace Ralvitra.Client.Tests
                 }
                 Assert.Null(Stand.Element(1).State.DeckId);
                 Assert.False(Stand.Element(1).IsInTempDeck);
-            }
-            finally
-            {
-                Assert.True(Host.SignIn("hanna", "secret"));
-            }
+            });
         }
     }
 }

@@ -120,19 +120,14 @@ namespace Ralvitra.Client.Tests
             Assert.Equal(200L, Model.ContentId);
 
             // A lookup that fails goes on with the address there is.
-            Stand.Server.SignOut();
-            try
+            Stand.SignedOut(() =>
             {
                 using (var recorder = new Recorder())
                 {
                     Model.GetNearestServerAddress(100);
                     Assert.True(recorder.Await(Events.SuggestedServerAquired));
                 }
-            }
-            finally
-            {
-                Assert.True(Ralvitra.Example.Host.SignIn("hanna", "secret"));
-            }
+            });
         }
 
         [Fact]

@@ -1,7 +1,6 @@
 using System.Linq;
 using Ralvitra.Client.Actions;
 using Ralvitra.Client.Notifications;
-using Ralvitra.Example;
 using Ralvitra.Services.Model;
 using Xunit;
 using static Ralvitra.Client.Model;
@@ -53,15 +52,7 @@ namespace Ralvitra.Client.Tests
 
             // A finish that fails leaves a status it never changed as it was.
             Model.Setup.FinishMode = GameFinishMode.None;
-            Stand.Server.SignOut();
-            try
-            {
-                Assert.True(Stand.Answered(() => Party.Finish()));
-            }
-            finally
-            {
-                Assert.True(Host.SignIn("hanna", "secret"));
-            }
+            Stand.SignedOut(() => Assert.True(Stand.Answered(() => Party.Finish())));
             Assert.Equal(GamePartyStatus.Playing, Party.Status);
 
             // A reply that finds no party sets one up.

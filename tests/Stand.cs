@@ -102,6 +102,22 @@ namespace Ralvitra.Client.Tests
             return result;
         }
 
+        /// <summary>
+        /// Runs a step while the stand-in answers every request with 401, then signs the host in again.
+        /// </summary>
+        public static void SignedOut(Action step)
+        {
+            Server.SignOut();
+            try
+            {
+                step();
+            }
+            finally
+            {
+                Assert.True(Host.SignIn("hanna", "secret"), "The stand-in refused the sign-in.");
+            }
+        }
+
         public static Element Element(int id)
         {
             return Model.Elements.First(e => e.Id == id);

@@ -40,23 +40,23 @@ namespace Ralvitra.Client
             {
                 Config.Instance.Log.DebugFormat("Sending bug report, message: {0}", this._message);
                 var client = ApiExtension.SubmitBug(this._model.CurrentPlayer.Id, this._model.Mode, this._model.ContentId.Value, this._message, this._screenshot, this._detail);
-                client.OnComplete += ElementById_OnComplete;
-                client.OnError += ElementById_OnError;
+                client.OnComplete += SubmitBug_OnComplete;
+                client.OnError += SubmitBug_OnError;
                 client.Execute();
             }
         }
 
-        private void ElementById_OnComplete(object sender, EventArgs e)
+        private void SubmitBug_OnComplete(object sender, EventArgs e)
         {
-            Config.Instance.Log.Debug(string.Format("Bug report sent successfuly."));
+            Config.Instance.Log.Debug("Bug report sent successfuly.");
 
             EventManager.Instance.Queue(new Model.Events.SystemNotificationEvent(Model.SystemNotificationCode.BugreportSent));
         }
 
-        private void ElementById_OnError(object sender, EventArgs e)
+        private void SubmitBug_OnError(object sender, EventArgs e)
         {
             IWebClient client = (IWebClient)sender;
-            Config.Instance.Log.Error(string.Format("Failed sending bug report."), client.Error);
+            Config.Instance.Log.Error("Failed sending bug report.", client.Error);
 
             // Raises the same BugreportSent code as on success, so the user sees one notice either
             // way.

@@ -90,12 +90,12 @@ namespace Ralvitra.Client
             get { return State == null ? null : State.CurrentStepIdx; }
         }
 
-        public void SwitchStep(int stepIdx, bool mod = false)
+        public void SwitchStep(int stepIdx, bool modified = false)
         {
-            new SwitchStepAction(Model, stepIdx, mod).Execute();
+            new SwitchStepAction(Model, stepIdx, modified).Execute();
         }
 
-        internal void SwitchStepInternal(int stepIdx, bool mod = false, TurnActionSource actionType = TurnActionSource.Unknown)
+        internal void SwitchStepInternal(int stepIdx, bool modified = false, TurnActionSource actionType = TurnActionSource.Unknown)
         {
             // Out-of-range indexes are ignored; an index of 2 needs at least 3 steps.
             if (Model == null || Model.Setup == null || Model.Setup.TurnbasedInfo == null || Model.Setup.TurnbasedInfo.Steps.Length < stepIdx + 1)
@@ -112,7 +112,7 @@ namespace Ralvitra.Client
 
                 State.CurrentStepIdx = stepIdx;
                 CurrentStep = step;
-                InitializeCurrentStep(mod, actionType, prevStep);
+                InitializeCurrentStep(modified, actionType, prevStep);
             }
         }
 

@@ -57,15 +57,15 @@ namespace Ralvitra.Client
             }
         }
 
-        internal void InitializeCurrentStep(bool mod = false, TurnActionSource actionType = TurnActionSource.Unknown, TurnbasedStepInfo prevStep = null)
+        internal void InitializeCurrentStep(bool modified = false, TurnActionSource actionType = TurnActionSource.Unknown, TurnbasedStepInfo prevStep = null)
         {
             if (CurrentStep != null && CurrentStep.TurnControlType == TurnControlType.TurnByTurn)
-                InitializeTurnbased(mod, actionType, prevStep);
+                InitializeTurnbased(modified, actionType, prevStep);
             else
                 InitializeSandbox(actionType);
         }
 
-        private void InitializeTurnbased(bool mod = false, TurnActionSource actionType = TurnActionSource.Unknown, TurnbasedStepInfo prevStep = null)
+        private void InitializeTurnbased(bool modified = false, TurnActionSource actionType = TurnActionSource.Unknown, TurnbasedStepInfo prevStep = null)
         {
             Config.Instance.Log.Debug(">>>>>>>>>>>>>>>>>>>>> Color: " + State.CurrentPlayerColor);
 
@@ -74,10 +74,10 @@ namespace Ralvitra.Client
                 return;
 
             // Only player-triggered switches pick a player: the caller's own seat, or a random one
-            // if unseated or mod is set.
+            // if unseated or modified is set.
             if (actionType == TurnActionSource.Player)
             { 
-                if (!mod)
+                if (!modified)
                 {
                     if (Model.CurrentPlayer.Seat != null)
                         PassTurnTo(Model.CurrentPlayer.Seat.Color);

@@ -40,7 +40,7 @@ namespace Ralvitra.Client.Actions
 		    // changes stay local.
 		    if ((_element.Model.Mode == ModelMode.Game || _element.Model.Mode == ModelMode.DemoGame) && !_element.IsTemporarly)
 		    {
-                var fmt = Config.Instance.JsonConverter;
+                var converter = Config.Instance.JsonConverter;
 
                 var webCall = ApiExtension.UpdateGamePartyElements(_element.Model.ContentId.Value, new[]
 			    {
@@ -48,7 +48,7 @@ namespace Ralvitra.Client.Actions
 				    {
 					    GameSetupElementId = _element.Id,
 					    Property = ElementProperty.BottomFace,
-					    Value = fmt.From(_element.State.BottomFace)
+					    Value = converter.From(_element.State.BottomFace)
 				    }
 			    });
 			    webCall.OnComplete += SetElementFaceAction_OnComplete;

@@ -56,7 +56,7 @@ namespace Ralvitra.Client.Actions
 		    var count = _elements.Length;
             if ((_model.Mode == ModelMode.Game || _model.Mode == ModelMode.DemoGame) && _model.ContentId.HasValue)
 		    {
-			    var fmt = Config.Instance.JsonConverter;
+			    var converter = Config.Instance.JsonConverter;
 
 				var states = new System.Collections.Generic.List<ElementPartyState>();
 				for (var i = 0; i < count; i++)
@@ -68,19 +68,19 @@ namespace Ralvitra.Client.Actions
 					{
                         GameSetupElementId = element.Id,
                         Property = ElementProperty.Position,
-                        Value = fmt.From(element.State.Position)
+                        Value = converter.From(element.State.Position)
                     });
                     states.Add(new ElementPartyState()
                     {
                         GameSetupElementId = element.Id,
                         Property = ElementProperty.Rotation,
-                        Value = fmt.From(element.State.Rotation)
+                        Value = converter.From(element.State.Rotation)
 			        });
                     states.Add(new ElementPartyState()
                     {
                         GameSetupElementId = element.Id,
                         Property = ElementProperty.Seat,
-                        Value = fmt.From(element.State.Seat)
+                        Value = converter.From(element.State.Seat)
                     });
 			    }
 

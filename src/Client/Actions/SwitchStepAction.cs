@@ -13,13 +13,13 @@ namespace Ralvitra.Client.Actions
     {
         private readonly Model _model;
         private readonly int _stepIdx;
-        private readonly bool _mod;
-        public SwitchStepAction(Model model, int stepIdx, bool mod = false)
+        private readonly bool _modified;
+        public SwitchStepAction(Model model, int stepIdx, bool modified = false)
         {
             if (model == null) throw new ArgumentNullException("model");
             _model = model;
             _stepIdx = stepIdx;
-            _mod = mod;
+            _modified = modified;
         }
 
         public ActionType Type
@@ -62,7 +62,7 @@ namespace Ralvitra.Client.Actions
                 {
                     // The notification carries the requested step index, not a value from the
                     // response; the response only has to be non-null.
-                    SwitchStepNotification.Instance.Notify(_model, new TurnbasedStateInfo { CurrentStepIdx = _stepIdx }, _mod);
+                    SwitchStepNotification.Instance.Notify(_model, new TurnbasedStateInfo { CurrentStepIdx = _stepIdx }, _modified);
                 }
             }
             else

@@ -49,14 +49,14 @@ namespace Ralvitra.Client.Notifications
         /// <summary>
         /// The step index, the modified flag and the initiator (the requesting player) are sent.
         /// </summary>
-        public void Notify(Model model, TurnbasedStateInfo state, bool mod = false)
+        public void Notify(Model model, TurnbasedStateInfo state, bool modified = false)
         {
             if (model != null && model.Connection != null)
             {
                 var input = new Hashtable(4);
 
                 input[(byte)ParameterCode.StepNumber] = state.CurrentStepIdx;
-                input[(byte)ParameterCode.IsModified] = mod;
+                input[(byte)ParameterCode.IsModified] = modified;
                 input[(byte)ParameterCode.PlayerExternalId] = model.CurrentPlayer.Id;
 
                 NotifyMaster(model, input);

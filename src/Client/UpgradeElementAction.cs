@@ -58,13 +58,11 @@ namespace Ralvitra.Client
             {
                 foreach (ManifestInfo manifest in response.Manifest)
                 {
-                    ManifestInfo localManifest = manifest;
-
                     // Decks are never upgraded this way.
-                    if (localManifest.ElementType == Services.Model.GameElements.GameElementType.Decks) //skip decks
+                    if (manifest.ElementType == Services.Model.GameElements.GameElementType.Decks) //skip decks
                         continue;
 
-                    if (localManifest.ElementId != this._elementId)
+                    if (manifest.ElementId != this._elementId)
                         continue;
 
                     // An Unknown representation marks the element as still publishing: an error
@@ -81,17 +79,17 @@ namespace Ralvitra.Client
                         // Matches other versions of the same public element and type; elements
                         // already on this version are left alone.
                         foreach (Element element in this._model.Elements.Where(me =>
-                            me.Manifest.PublicElementId == localManifest.PublicElementId &&
-                            me.Manifest.ElementId != localManifest.ElementId &&
-                            me.Manifest.ElementType == localManifest.ElementType))
+                            me.Manifest.PublicElementId == manifest.PublicElementId &&
+                            me.Manifest.ElementId != manifest.ElementId &&
+                            me.Manifest.ElementType == manifest.ElementType))
                         {
                             long oldId = element.Manifest.ElementId;
-                            element.SetManifest(localManifest);
+                            element.SetManifest(manifest);
                             // Magnetic points are computed again from the new manifest, since they
                             // depend on it.
                             element.MagneticPoints = Utils.GetMagneticPoints(manifest);
                             upgradedElements++;
-                            Config.Instance.Log.DebugFormat("Element '{0}' successfully upgraded from '{1}' to '{2}'", element.Id, oldId, localManifest.ElementId);
+                            Config.Instance.Log.DebugFormat("Element '{0}' successfully upgraded from '{1}' to '{2}'", element.Id, oldId, manifest.ElementId);
                         }
                     }
                 }

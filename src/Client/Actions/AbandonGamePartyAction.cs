@@ -35,8 +35,6 @@ namespace Ralvitra.Client.Actions
         
         private void AbandonGameParty_OnComplete(object sender, EventArgs e)
         {
-            IWebClient client = (IWebClient)sender;
-
             Config.Instance.Log.DebugFormat("Abandon game party. TableId: '{0}'", _tableId);
 
             EventManager.Instance.Queue(new Model.Events.AbandonGameEvent(_model));

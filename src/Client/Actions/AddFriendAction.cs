@@ -32,8 +32,6 @@ namespace Ralvitra.Client.Actions
         
         private void AddFriend_OnComplete(object sender, EventArgs e)
         {
-            IWebClient client = (IWebClient)sender;
-
             Config.Instance.Log.DebugFormat("AddFriendAction complete: FriendId: '{0}'", _userId);
 
             EventManager.Instance.Queue(new Model.Events.FriendAddedEvent(_userId));

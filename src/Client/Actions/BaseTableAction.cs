@@ -66,7 +66,6 @@ namespace Ralvitra.Client.Actions
                 }
             }
 
-            var uSeats = response.Seats;
             // Saved camera settings replace server cameras per seat colour; missing or null
             // entries keep the server value.
             if (savedState != null && savedState.CameraSerttings != null)            
@@ -78,7 +77,7 @@ namespace Ralvitra.Client.Actions
                         seat.Cameras = savedState.CameraSerttings[seat.Color];
                 }
 
-            _model.InitializeSeats(uSeats);
+            _model.InitializeSeats(response.Seats);
             if (response.Manifest != null)
                 _model.DeckManifest = response.Manifest
                     .FirstOrDefault(a => a.ElementType == GameElements.GameElementType.Decks);
@@ -321,9 +320,8 @@ namespace Ralvitra.Client.Actions
         {
             foreach (var seat in _model.Seats)
             {
-                var targetSeat = seat;
                 // Seats missing from the response keep their current text status.
-                var seatState = response.Seats.FirstOrDefault(s => s.Position == targetSeat.PositionNo);
+                var seatState = response.Seats.FirstOrDefault(s => s.Position == seat.PositionNo);
                 if (seatState != null)
                     seat.UserTextStatus.Init(seatState.CurrentTextStatus, seatState.HistoryTextStatuses);
             }

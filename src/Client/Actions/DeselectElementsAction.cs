@@ -61,7 +61,7 @@ namespace Ralvitra.Client.Actions
 				return;
 
 			IWebClient client = (IWebClient)sender;
-			Config.Instance.Log.Error( string.Format($"Failed to deselect elements."), client.Error);
+			Config.Instance.Log.Error("Failed to deselect elements.", client.Error);
 
 			// The loop bound uses the shorter of both arrays in case they differ in length.
 			for (int i = Math.Min(_elements.Length, _prevSelectedBy.Length) - 1; i >= 0; i--)

@@ -110,9 +110,8 @@ namespace Ralvitra.Client.Actions
 		private void ElementsTransfer_OnError(object sender, EventArgs e)
 		{
 			IWebClient client = (IWebClient)sender;
-			var error = client.Error;
 			Config.Instance.Log.Error( string.Format("Failed to transfer elements to seat. From Seat: {0} to Seat {1}. Elements {2}",
-					_fromSeat.PositionNo, _targetSeat.PositionNo, String.Join( ",", _elementsToTransfer.Select(el => el.Manifest.ElementName).ToArray())), error);
+					_fromSeat.PositionNo, _targetSeat.PositionNo, String.Join( ",", _elementsToTransfer.Select(el => el.Manifest.ElementName).ToArray())), client.Error);
 		}
 
 		/// <summary>

@@ -102,8 +102,7 @@ namespace Ralvitra.Client.Actions
 		{
 			IWebClient client = (IWebClient)sender;
 
-			var error = client.Error;
-			Config.Instance.Log.Error(string.Format("Failed to flip element. Element: '{0}'", _element.Id), error);
+			Config.Instance.Log.Error(string.Format("Failed to flip element. Element: '{0}'", _element.Id), client.Error);
 
 			// Skips the rollback when the face was already changed back, avoiding a second event.
 			if (_element.State.BottomFace != _prevBottomFace)

@@ -122,8 +122,7 @@ namespace Ralvitra.Client.Actions
 		{
 			IWebClient client = (IWebClient)sender;
 
-			var error = client.Error;
-			Config.Instance.Log.Error(string.Format("Failed to flip elements. Total: '{0}'", _elements.Length), error);
+			Config.Instance.Log.Error(string.Format("Failed to flip elements. Total: '{0}'", _elements.Length), client.Error);
 
 			for (int i = Math.Min(_elements.Length, _prevBottomFaces.Length) - 1; i >= 0; i--)
 			{

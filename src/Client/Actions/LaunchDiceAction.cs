@@ -35,7 +35,7 @@ namespace Ralvitra.Client.Actions
             EventManager.Instance.Raise(new Models.Events.DiceLaunchedEvent(_element, _element.Model.CurrentPlayer));
             Notify();
             // Only game modes persist the face, and temporary elements never go to the server.
-            if ((_element.Model.Mode == ModelMode.Game || _element.Model.Mode == ModelMode.DemoGame) && _element.IsTemporarly == false)
+            if ((_element.Model.Mode == ModelMode.Game || _element.Model.Mode == ModelMode.DemoGame) && !_element.IsTemporarly)
             {
                 var json = Config.Instance.JsonConverter;
                 var webClient = _element.Model.ContentId.Value.UpdateGamePartyElements(new ElementPartyState[]

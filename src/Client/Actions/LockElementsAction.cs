@@ -32,13 +32,13 @@ namespace Ralvitra.Client.Actions
             if (_elements.Length == 0) return;
             _model = _elements[0].Model;
             if (_model == null) return;
-            var elementParyStates = new List<ElementPartyState>();
+            var elementPartyStates = new List<ElementPartyState>();
             foreach (Element element in _elements)
             {
                 // Each element's old value is saved before being changed, ready for rollback.
                 _prevLocked[element] = element.State.Locked;
                 element.State.Locked = _newLocked;
-                elementParyStates.Add(new ElementPartyState
+                elementPartyStates.Add(new ElementPartyState
                 {
                     GameSetupElementId = element.Id,
                     Property = ElementProperty.Locked,
@@ -51,7 +51,7 @@ namespace Ralvitra.Client.Actions
             if (_model.Mode == ModelMode.Game
                 || _model.Mode == ModelMode.DemoGame)
             {
-                var webClient = _model.ContentId.Value.UpdateGamePartyElements(elementParyStates.ToArray());
+                var webClient = _model.ContentId.Value.UpdateGamePartyElements(elementPartyStates.ToArray());
                 webClient.OnComplete += LockElement_OnComplete;
                 webClient.OnError += LockElement_OnError;
                 webClient.Execute();
@@ -82,9 +82,8 @@ namespace Ralvitra.Client.Actions
             foreach (var prevLocked in _prevLocked)
             {
                 Element element = prevLocked.Key;
-                bool lockedState = prevLocked.Value;
                 Config.Instance.Log.Error(string.Format("Failed to update 'Locked' element property. Element: '{0}'", element.Id), webClient.Error);
-                element.State.Locked = lockedState;
+                element.State.Locked = prevLocked.Value;
             }
             EventManager.Instance.Queue(new Model.Events.ElementLockChangedEvent(_model.CurrentPlayer, _elements));
         }

@@ -42,11 +42,11 @@ namespace Ralvitra.Client.Actions
             }
             else
             {
-            var webClient = _model.ContentId.Value.TurnbasedSetTurn(_playerColor);
-            webClient.OnComplete += PassTurn_OnComplete;
-            webClient.OnError += PassTurn_OnError;
-            webClient.Execute();
-        }
+                var webClient = _model.ContentId.Value.TurnbasedSetTurn(_playerColor);
+                webClient.OnComplete += PassTurn_OnComplete;
+                webClient.OnError += PassTurn_OnError;
+                webClient.Execute();
+            }
         }
 
         /// <summary>

@@ -28,8 +28,6 @@ namespace Ralvitra.Client.Actions
 
 		private void RemoveFriend_OnComplete(object sender, EventArgs e)
 		{
-			var webClient = (IWebClient)sender;
-
 			Config.Instance.Log.DebugFormat("RemoveFriendAction complete: FriendId: '{0}'", _userId);
 			
 			EventManager.Instance.Queue(new FriendRemovedEvent(_userId));

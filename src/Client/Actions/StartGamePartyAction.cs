@@ -58,7 +58,7 @@ namespace Ralvitra.Client.Actions
                     response.Status,
                     response.StatusModificationTimeUtc, 0);
 
-                            Process(response);
+                Process(response);
 
                 // Only the Awaiting to Playing transition restarts the current player's turn
                 // clock, and only while this client is making the turn.

@@ -24,10 +24,10 @@ namespace Ralvitra.Client.Notifications
             if (element == null) return;
 
             var playerId = (int)data[SenderPlayerIdKey];
-            var releasPlayer = model.PlayerById(playerId);
-            if (releasPlayer == null) return;
+            var releasingPlayer = model.PlayerById(playerId);
+            if (releasingPlayer == null) return;
 
-            EventManager.Instance.Queue(new ElementDragReleaseEvent(element, releasPlayer));
+            EventManager.Instance.Queue(new ElementDragReleaseEvent(element, releasingPlayer));
         }
 
         public void Notify(Element element)

@@ -31,8 +31,8 @@ namespace Ralvitra.Client.Notifications
             var droppedBy = model.PlayerById(element.LastControlledPlayer);
             if(droppedBy == null) return;
 
-            var numbers1 = (float[])data[ElementPositionKey];
-            var numbers2 = (float[])data[ElementRotationKey];
+            var positions = (float[])data[ElementPositionKey];
+            var rotations = (float[])data[ElementRotationKey];
             for (int i = 0; i < elementsIds.Length; i++)
             {
                 var elId = elementsIds[i];
@@ -40,11 +40,11 @@ namespace Ralvitra.Client.Notifications
                 if(el == null) continue;
 
                 var i3 = i * 3;
-                if (numbers1.Length < i3 + 2 || numbers2.Length < i3 + 2)
+                if (positions.Length < i3 + 2 || rotations.Length < i3 + 2)
                     return;
 
-                el.State.Position = new Services.Model.Vector3(numbers1[i3], numbers1[i3 + 1], numbers1[i3 + 2]);
-                el.State.Rotation = new Services.Model.Vector3(numbers2[i3], numbers2[i3 + 1], numbers2[i3 + 2]);
+                el.State.Position = new Services.Model.Vector3(positions[i3], positions[i3 + 1], positions[i3 + 2]);
+                el.State.Rotation = new Services.Model.Vector3(rotations[i3], rotations[i3 + 1], rotations[i3 + 2]);
 
                 EventManager.Instance.Queue(new ElementDroppedEvent(el, droppedBy));
             }

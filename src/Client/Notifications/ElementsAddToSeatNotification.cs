@@ -53,8 +53,8 @@ namespace Ralvitra.Client.Notifications
             EventManager.Instance.Queue(new SeatHandUpdatedEvent(seat));
 
             var playerId = (int)data[SenderPlayerIdKey];
-            var playerByddedElements = model.Players.FirstOrDefault(p => p.Id == playerId);
-            EventManager.Instance.Queue(new ElementsMovedToHandEvent(new System.Collections.Generic.KeyValuePair<Player, int[]>(playerByddedElements, elementsIds)));
+            var addingPlayer = model.Players.FirstOrDefault(p => p.Id == playerId);
+            EventManager.Instance.Queue(new ElementsMovedToHandEvent(new System.Collections.Generic.KeyValuePair<Player, int[]>(addingPlayer, elementsIds)));
         }
 
         public void Notify(Seat target, Element[] elements, int playerId)

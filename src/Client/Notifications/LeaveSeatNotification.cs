@@ -35,7 +35,7 @@ namespace Ralvitra.Client.Notifications
             model.UpdatePlayersSeats();
             
             int playerId = (int)data[(byte)NotificationParameterCode.SeatPlayerId];
-            Player leavedPlayer = model.Players.FirstOrDefault(p => p.Id == playerId); 
+            Player leavingPlayer = model.Players.FirstOrDefault(p => p.Id == playerId); 
 
             DateTime serverDateTime = DateTime.UtcNow;
             long serverDTTicks = 0;
@@ -50,9 +50,9 @@ namespace Ralvitra.Client.Notifications
 
             EventManager.Instance.Queue(kicked
                                             ? new SystemNotificationEvent(SystemNotificationCode.PlayerKicked,
-                                                                          new object[] { leavedPlayer, serverDateTime })
+                                                                          new object[] { leavingPlayer, serverDateTime })
                                             : new SystemNotificationEvent(SystemNotificationCode.PlayerLeftSeat,
-                                                                          new object[] { seat, leavedPlayer,
+                                                                          new object[] { seat, leavingPlayer,
                                                                           serverDateTime }));
             EventManager.Instance.Queue(new SeatUpdatedEvent(seat));
 

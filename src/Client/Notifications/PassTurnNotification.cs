@@ -45,10 +45,10 @@ namespace Ralvitra.Client.Notifications
             foreach (Seat seat in model.Seats)
                 EventManager.Instance.Queue(new UpdateTurnbasedEvent(seat));
 
-            var currentseat = model.Seats.FirstOrDefault(s => s.Color == playerColor);
+            var nextSeat = model.Seats.FirstOrDefault(s => s.Color == playerColor);
             
-            if (currentseat != null)
-                EventManager.Instance.Queue(new SystemNotificationEvent(SystemNotificationCode.TurnPassedToPlayer, new object[] { currentseat })); 
+            if (nextSeat != null)
+                EventManager.Instance.Queue(new SystemNotificationEvent(SystemNotificationCode.TurnPassedToPlayer, new object[] { nextSeat })); 
         }
 
         public void Notify(Model model, TurnbasedStateInfo state, long currentPlayerTurnTime)

@@ -67,8 +67,8 @@ namespace Ralvitra.Client.Net
             {
                 #region Ping server
                 int currentMilliseconds = Utils.CurrentMilliseconds();
-                // Abs also fires the ping if the millisecond counter has gone backwards. The first
-                // call always pings, because the last-ping value starts at 0.
+                // Abs also fires the ping if the millisecond counter has gone backwards. The last-ping
+                // value starts at 0, so the first ping comes once the machine has been up that long.
                 if (Math.Abs(currentMilliseconds - _lastPingMilliseconds) > PingThreshold)
                 {
                     _lastPingMilliseconds = currentMilliseconds;
@@ -98,7 +98,7 @@ namespace Ralvitra.Client.Net
             {
                 GameConnection con = _model.Connection;
                 ConnectionState preConnState = ConnectionState.Uninitialized;
-                ConnectionState newConnetionState = ConnectionState.Uninitialized;
+                ConnectionState newConnectionState = ConnectionState.Uninitialized;
 
                 if (con != null)
                 {
@@ -106,14 +106,14 @@ namespace Ralvitra.Client.Net
                     // Service() may change the state, so the state is read both before and after
                     // the call. The Connected event depends on this.
                     con.Service();
-                    newConnetionState = con.State;
+                    newConnectionState = con.State;
                 }
 
                 // A missing connection leaves both values Uninitialized, so nothing is handled.
-                if (newConnetionState == ConnectionState.Uninitialized)
+                if (newConnectionState == ConnectionState.Uninitialized)
                     return;
 
-                switch (newConnetionState)
+                switch (newConnectionState)
                 {
                     case ConnectionState.Disconnected:
                         // After a reconnect has failed, further Disconnected frames are ignored
@@ -202,7 +202,7 @@ namespace Ralvitra.Client.Net
             if (_model.CurrentPlayer != null)
             {
                 // in cases of disconnect - player must ask for master client transfer
-                if (_model.Players.Count > 1 && _model.Players.Where(e => e != _model.CurrentPlayer).Any(e => e.IsOnline == true))
+                if (_model.Players.Count > 1 && _model.Players.Where(e => e != _model.CurrentPlayer).Any(e => e.IsOnline))
                     _model.CurrentPlayer.IsMaster = false;
             }
 

@@ -19,11 +19,8 @@ namespace Ralvitra.Client.Notifications
             if (data == null || data.Count == 0)
                 return;
 
-            object temp = data[(byte)NotificationParameterCode.ElementIds];
-            int[] elementIds = (int[])temp;
-
-            temp = data[(byte)NotificationParameterCode.ElementsLockStates];
-            bool[] elementLockStates = (bool[])temp;
+            int[] elementIds = (int[])data[(byte)NotificationParameterCode.ElementIds];
+            bool[] elementLockStates = (bool[])data[(byte)NotificationParameterCode.ElementsLockStates];
 
 
             List<Element> elements = new List<Element>();

@@ -90,7 +90,7 @@ namespace Ralvitra.Client.Notifications
                 {
                     [ParameterCodes.Position] = seats.Select(e => e.Position).ToArray(),
                     [ParameterCodes.SeatColor] = seats.Select(e => e.Color).ToArray(),
-                    [ParameterCodes.PlayerId] = seats.Select(e => e.PlayerId == null ? (int)0 : e.PlayerId.Value).ToArray()
+                    [ParameterCodes.PlayerId] = seats.Select(e => e.PlayerId == null ? 0 : e.PlayerId.Value).ToArray()
                 };
 
                 model.Connection.Notify((byte)this.Notification, data, true);

@@ -65,7 +65,7 @@ namespace Ralvitra.Client.Notifications
                 var data = new Hashtable(2)
                 {
                     [ParameterCodes.ElementId] = elements.Select(e => e.Id).ToArray(),
-                    [ParameterCodes.PlayerId] = elements.Select(e => !e.SelectedBy.HasValue ? (int)0 : e.SelectedBy.Value).ToArray()
+                    [ParameterCodes.PlayerId] = elements.Select(e => !e.SelectedBy.HasValue ? 0 : e.SelectedBy.Value).ToArray()
                 };
 
                 model.Connection.Notify((byte)this.Notification, data, true);

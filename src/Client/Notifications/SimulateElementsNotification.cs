@@ -24,12 +24,12 @@ namespace Ralvitra.Client.Notifications
                 return;
 
             #region Read data
-            var elementIds = (int[])data[(byte)ParameterCode.ElementIds];
-            var positionsData = (float[])data[(byte)ParameterCode.ElementPositionData];
-            var rotationsData = (float[])data[(byte)ParameterCode.ElementRotationData];
+            var elementIds = (int[])data[ParameterCode.ElementIds];
+            var positionsData = (float[])data[ParameterCode.ElementPositionData];
+            var rotationsData = (float[])data[ParameterCode.ElementRotationData];
 
             // Every element in the batch receives this one flag; it is not sent per element.
-            bool sim = (bool)data[(byte)ParameterCode.Simulated];
+            bool simulated = (bool)data[ParameterCode.Simulated];
             #endregion
 
             for (int i = 0; i < elementIds.Length; i++)
@@ -52,7 +52,7 @@ namespace Ralvitra.Client.Notifications
 
                 element.State.Position = new Ralvitra.Services.Model.Vector3(positionsData[idx], positionsData[idx + 1], positionsData[idx + 2]);
                 element.State.Rotation = new Ralvitra.Services.Model.Vector3(rotationsData[idx], rotationsData[idx + 1], rotationsData[idx + 2]);
-                element.State.SimulatePhysics = sim;
+                element.State.SimulatePhysics = simulated;
 
                 EventManager.Instance.Queue(new Model.Events.ElementSimulationEvent(element, player));
             }
@@ -74,13 +74,13 @@ namespace Ralvitra.Client.Notifications
             #region Prepare Table
             var input = new Hashtable(4);
 
-            input[(byte)ParameterCode.ElementIds] = elements.Select(e => e.Id).ToArray();
+            input[ParameterCode.ElementIds] = elements.Select(e => e.Id).ToArray();
             // The order here must match the order of the ids, because receivers take the pose for
             // element i from index i*3.
-            input[(byte)ParameterCode.ElementPositionData] = elements.SelectMany(e => new[] { e.State.Position.X, e.State.Position.Y, e.State.Position.Z }).ToArray();
-            input[(byte)ParameterCode.ElementRotationData] = elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z }).ToArray();
+            input[ParameterCode.ElementPositionData] = elements.SelectMany(e => new[] { e.State.Position.X, e.State.Position.Y, e.State.Position.Z }).ToArray();
+            input[ParameterCode.ElementRotationData] = elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z }).ToArray();
 
-            input[(byte)ParameterCode.Simulated] = doSimulation;
+            input[ParameterCode.Simulated] = doSimulation;
             #endregion
 
             model.Connection.Notify((byte)Notification, input, reliable, false);

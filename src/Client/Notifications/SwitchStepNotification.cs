@@ -27,9 +27,9 @@ namespace Ralvitra.Client.Notifications
                return;
 
             #region Read data
-            int initiator = (int)data[(byte)ParameterCode.PlayerExternalId];
-            var stepNumber = (int)data[(byte)ParameterCode.StepNumber];
-            bool modified = (bool)data[(byte)ParameterCode.IsModified];
+            int initiator = (int)data[ParameterCode.PlayerExternalId];
+            var stepNumber = (int)data[ParameterCode.StepNumber];
+            bool modified = (bool)data[ParameterCode.IsModified];
             #endregion
 
             // The step counts as the local player's own action only when the initiator id matches
@@ -55,9 +55,9 @@ namespace Ralvitra.Client.Notifications
             {
                 var input = new Hashtable(4);
 
-                input[(byte)ParameterCode.StepNumber] = state.CurrentStepIdx;
-                input[(byte)ParameterCode.IsModified] = modified;
-                input[(byte)ParameterCode.PlayerExternalId] = model.CurrentPlayer.Id;
+                input[ParameterCode.StepNumber] = state.CurrentStepIdx;
+                input[ParameterCode.IsModified] = modified;
+                input[ParameterCode.PlayerExternalId] = model.CurrentPlayer.Id;
 
                 NotifyMaster(model, input);
             }

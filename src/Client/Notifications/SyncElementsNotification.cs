@@ -24,9 +24,9 @@ namespace Ralvitra.Client.Notifications
                 return;
 
             #region Read data
-            var elementIds = (int[])data[(byte)ParameterCode.ElementIds];
-            var positionsData = (float[])data[(byte)ParameterCode.ElementPositionData];
-            var rotationsData = (float[])data[(byte)ParameterCode.ElementRotationData];
+            var elementIds = (int[])data[ParameterCode.ElementIds];
+            var positionsData = (float[])data[ParameterCode.ElementPositionData];
+            var rotationsData = (float[])data[ParameterCode.ElementRotationData];
            #endregion
            
             for (int i = 0; i < elementIds.Length; i++)
@@ -69,9 +69,9 @@ namespace Ralvitra.Client.Notifications
                 {
                         var input = new Hashtable(3);
                    
-                        input[(byte)ParameterCode.ElementIds] = elements.Select(e => e.Id).ToArray();
-                        input[(byte)ParameterCode.ElementPositionData] = elements.SelectMany(e => new[] { e.State.Position.X, e.State.Position.Y, e.State.Position.Z }).ToArray();
-                        input[(byte)ParameterCode.ElementRotationData] = elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z }).ToArray();
+                        input[ParameterCode.ElementIds] = elements.Select(e => e.Id).ToArray();
+                        input[ParameterCode.ElementPositionData] = elements.SelectMany(e => new[] { e.State.Position.X, e.State.Position.Y, e.State.Position.Z }).ToArray();
+                        input[ParameterCode.ElementRotationData] = elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z }).ToArray();
 
                         model.Connection.Notify((byte)Notification, input, true, false);
                 }

@@ -22,7 +22,7 @@ namespace Ralvitra.Client.Notifications
                 return;
 
             #region Read data
-            var scoresData = (string)data[(byte)ParameterCode.PlayerScores];
+            var scoresData = (string)data[ParameterCode.PlayerScores];
             // The scores travel as a JSON string, not as a native Photon type.
             var scores = Config.Instance.JsonConverter.To<Ralvitra.Services.Model.GamePartyScore[]>(scoresData);
             #endregion
@@ -42,7 +42,7 @@ namespace Ralvitra.Client.Notifications
             {
                 var input = new Hashtable(2);
 
-                input[(byte)ParameterCode.PlayerScores] = Config.Instance.JsonConverter.From(model.CurrentGame.CurrentParty.Scores);
+                input[ParameterCode.PlayerScores] = Config.Instance.JsonConverter.From(model.CurrentGame.CurrentParty.Scores);
                 model.Connection.Notify((byte)Notification, input, true, false);
             }
         }

@@ -24,17 +24,17 @@ namespace Ralvitra.Client.Notifications
                 return;
 
             #region Read data
-            var elementId = (int)data[(byte)ParameterCode.ElementId];
+            var elementId = (int)data[ParameterCode.ElementId];
             var element = model.ElementById(elementId);
             if (element == null)
                 return;
 
             // A missing or short vector leaves that part of the pose unchanged.
-            var positionData = (float[])data[(byte)ParameterCode.Position];
+            var positionData = (float[])data[ParameterCode.Position];
             if (positionData != null && positionData.Length >= 3)
                 element.State.Position = new Ralvitra.Services.Model.Vector3(positionData[0], positionData[1], positionData[2]);
 
-            var rotationData = (float[])data[(byte)ParameterCode.Rotation];
+            var rotationData = (float[])data[ParameterCode.Rotation];
             if (rotationData != null && rotationData.Length >= 3)
                 element.State.Rotation = new Ralvitra.Services.Model.Vector3(rotationData[0], rotationData[1], rotationData[2]);
 
@@ -63,9 +63,9 @@ namespace Ralvitra.Client.Notifications
 
                 var input = new Hashtable(3);
 
-                input[(byte)ParameterCode.ElementId] = element.Id;
-                input[(byte)ParameterCode.Position] = new[] { position.X, position.Y, position.Z };
-                input[(byte)ParameterCode.Rotation] = new[] { rotation.X, rotation.Y, rotation.Z };
+                input[ParameterCode.ElementId] = element.Id;
+                input[ParameterCode.Position] = new[] { position.X, position.Y, position.Z };
+                input[ParameterCode.Rotation] = new[] { rotation.X, rotation.Y, rotation.Z };
 
                 element.Model.Connection.Notify((byte)Notification, input, true, false);
             }

@@ -27,12 +27,12 @@ namespace Ralvitra.Client.Notifications
 
             // Every array must be present. A missing key leads to a null dereference when its
             // length is checked.
-            var elementIds = (int[])data[(byte)ParameterCode.ElementIds];
-            var positionsData = (float[])data[(byte)ParameterCode.ElementPositionData];
-            var rotationsData = (float[])data[(byte)ParameterCode.ElementRotationData];
-            var bottomFacesData = (byte[])data[(byte)ParameterCode.ElementBottomFaceData];
-            var opposedFlags = (bool[])data[(byte)ParameterCode.OpposedFlags];
-            var stateIds = (int[])data[(byte)ParameterCode.ReferencedStateIds];
+            var elementIds = (int[])data[ParameterCode.ElementIds];
+            var positionsData = (float[])data[ParameterCode.ElementPositionData];
+            var rotationsData = (float[])data[ParameterCode.ElementRotationData];
+            var bottomFacesData = (byte[])data[ParameterCode.ElementBottomFaceData];
+            var opposedFlags = (bool[])data[ParameterCode.OpposedFlags];
+            var stateIds = (int[])data[ParameterCode.ReferencedStateIds];
 
             // Only elements found locally go into the event. Ids that are unknown locally are
             // skipped.
@@ -134,12 +134,12 @@ namespace Ralvitra.Client.Notifications
 
                 var input = new Hashtable(3);
 
-                input[(byte)ParameterCode.ElementIds] = processedElements.ToArray();
-                input[(byte)ParameterCode.ElementPositionData] = positionsData.ToArray();
-                input[(byte)ParameterCode.ElementRotationData] = rotationsData.ToArray();
-                input[(byte)ParameterCode.ElementBottomFaceData] = bottomFacesData.ToArray();
-                input[(byte)ParameterCode.OpposedFlags] = opposedFlags.ToArray();
-                input[(byte)ParameterCode.ReferencedStateIds] = stateIds.ToArray();
+                input[ParameterCode.ElementIds] = processedElements.ToArray();
+                input[ParameterCode.ElementPositionData] = positionsData.ToArray();
+                input[ParameterCode.ElementRotationData] = rotationsData.ToArray();
+                input[ParameterCode.ElementBottomFaceData] = bottomFacesData.ToArray();
+                input[ParameterCode.OpposedFlags] = opposedFlags.ToArray();
+                input[ParameterCode.ReferencedStateIds] = stateIds.ToArray();
 
                 model.Connection.Notify((byte)Notification, input, true, false);
             }

@@ -16,10 +16,10 @@ namespace Ralvitra.Client.Notifications
 
         public void Handle(Model model, Player player, IDictionary data)
         {
-            if (!(model != null && data != null) || !data.Contains((byte)ParameterCode.TableSettings))
+            if (!(model != null && data != null) || !data.Contains(ParameterCode.TableSettings))
                 return;
 
-            var settingsData = data[(byte)ParameterCode.TableSettings] as string;
+            var settingsData = data[ParameterCode.TableSettings] as string;
             // An empty or non-string payload leaves the current settings unchanged.
             if (string.IsNullOrEmpty(settingsData))
                 return;

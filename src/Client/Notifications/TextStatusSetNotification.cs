@@ -25,14 +25,14 @@ namespace Ralvitra.Client.Notifications
 
             #region Read data
             Ralvitra.Services.Model.TextStatus status = null;
-            var type = (Ralvitra.Services.Model.TextStatusType)data[(byte)ParameterCode.TextStatusType];
+            var type = (Ralvitra.Services.Model.TextStatusType)data[ParameterCode.TextStatusType];
             // The type Unknown means the status has been cleared. In that case idx and text are
             // not read and the status becomes null.
             if (type != Ralvitra.Services.Model.TextStatusType.Unknown)
             {
-                var idx = (int)data[(byte)ParameterCode.TextStatusIdx];
+                var idx = (int)data[ParameterCode.TextStatusIdx];
 
-                var text = (string)data[(byte)ParameterCode.TextStatusText];
+                var text = (string)data[ParameterCode.TextStatusText];
 
                 status = new Ralvitra.Services.Model.TextStatus()
                             {
@@ -60,13 +60,13 @@ namespace Ralvitra.Client.Notifications
                 // back into null.
                 if (status != null)
                 {
-                    input[(byte)ParameterCode.TextStatusIdx] = status.Idx;
-                    input[(byte)ParameterCode.TextStatusType] = status.Type;
-                    input[(byte)ParameterCode.TextStatusText] = status.Text;
+                    input[ParameterCode.TextStatusIdx] = status.Idx;
+                    input[ParameterCode.TextStatusType] = status.Type;
+                    input[ParameterCode.TextStatusText] = status.Text;
                 }
                 else
                 {
-                    input[(byte)ParameterCode.TextStatusType] = Ralvitra.Services.Model.TextStatusType.Unknown;
+                    input[ParameterCode.TextStatusType] = Ralvitra.Services.Model.TextStatusType.Unknown;
                 }
 
                 seat.Model.Connection.Notify((byte)Notification, input, true, false);

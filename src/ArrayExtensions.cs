@@ -27,13 +27,13 @@ namespace Ralvitra
 
             for (int i = 0; i < totalLength; ++i)
             {
-                int thislength = length;
+                int chunkLength = length;
                 // Only the last chunk of an uneven split is shorter, holding the remainder.
                 if ((!even) && i == totalLength - 1)
-                    thislength = arrayIn.Length % length;
+                    chunkLength = arrayIn.Length % length;
 
-                output[i] = new T[thislength];
-                Array.Copy(arrayIn, i * length, output[i], 0, thislength);
+                output[i] = new T[chunkLength];
+                Array.Copy(arrayIn, i * length, output[i], 0, chunkLength);
             }
             return output;
         }

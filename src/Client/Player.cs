@@ -231,22 +231,22 @@ namespace Ralvitra.Client
 			var abilityToInteract = true;
 			// game and player join the game party
 			var playMode = _model.Mode == ModelMode.Game || _model.Mode == ModelMode.DemoGame;
-			var gamePartyNotNull = _model.CurrentGame != null;
-			if(playMode && gamePartyNotNull)
+			var hasGame = _model.CurrentGame != null;
+			if(playMode && hasGame)
 			{
 				// game party
-				var party = _model.CurrentGame.CurrentParty != null;
+				var hasParty = _model.CurrentGame.CurrentParty != null;
 				// player is owner of actions
-				var seat = Seat != null;
+				var isSeated = Seat != null;
 				// Scoring counts as playing so seated players can still act while scores are being
 				// settled.
-				var gameIsPlaying = party &&
+				var gameIsPlaying = hasParty &&
 						(_model.CurrentGame.CurrentParty.Status == GamePartyStatus.Playing ||
 						_model.CurrentGame.CurrentParty.Status == GamePartyStatus.Scoring);
 
 
 				// can interact
-				abilityToInteract = party & seat & gameIsPlaying;
+				abilityToInteract = hasParty & isSeated & gameIsPlaying;
 			}
 
 			// Turn checking only for turns control is defined.
@@ -280,8 +280,8 @@ namespace Ralvitra.Client
 			if(_model.Mode == ModelMode.Demo || _model.Mode == ModelMode.DemoGame)
 				return true;
 
-			var someGame = _model.Mode == ModelMode.Game;
-			if(!someGame)
+			var isGame = _model.Mode == ModelMode.Game;
+			if(!isGame)
 				return false;
 
 			// Only Finished and Scoring block joining; a game with no party yet lets anyone sit.

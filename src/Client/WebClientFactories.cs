@@ -23,7 +23,7 @@ namespace Ralvitra.Client
 
 		public abstract IWebClient Get(string url, object tag = null, bool autoDispose = true, bool autoRetry = false);
 
-		public abstract IWebClient Post(string url, object postOject = null, object tag = null, bool autoDispose = true, bool autoRetry = false);
+		public abstract IWebClient Post(string url, object postObject = null, object tag = null, bool autoDispose = true, bool autoRetry = false);
 
 		/// <summary>
 		/// Constructing a second factory after one is installed throws, so Install may run only

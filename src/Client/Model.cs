@@ -1280,8 +1280,7 @@ namespace Ralvitra.Client {
         /// The returned id is temporary until the load finishes.
         /// </summary>
         public int AddElement(long elementId, Vector3 position, Vector3 rotation) {
-            var temporarlyId = AddElementInternal(GenerateTemporarlyElementId(), elementId, position, rotation, true, false);
-            return temporarlyId;
+            return AddElementInternal(GenerateTemporarlyElementId(), elementId, position, rotation, true, false);
         }
 
         public int LoadPreview(long elementId)
@@ -1475,9 +1474,7 @@ namespace Ralvitra.Client {
             {
                 if (Seats == null) return false;
 
-                Seat[] playersHasSeat = Seats.Where(s => s.HasPlayer()).ToArray();
-
-                return playersHasSeat.Any();
+                return Seats.Any(s => s.HasPlayer());
             }
         }
 
@@ -1528,8 +1525,8 @@ namespace Ralvitra.Client {
 
             elements.Clear();
 
-            foreach (var railedSeat in seats)
-                railedSeat.ClearElements();
+            foreach (var seat in seats)
+                seat.ClearElements();
 
             UpdatePlayersSeats();
 
@@ -2011,8 +2008,8 @@ namespace Ralvitra.Client {
 
         /// <summary>
         /// At most 8 seats are allowed. The new seat takes the first unused colour in enum order,
-        /// never Grey, and the position after the current highest one. Max throws if there are no
-        /// seats at all, and colors[0] throws if every colour other than Grey is already used.
+        /// never Unknown, and the position after the current highest one. Max throws if there are no
+        /// seats at all, and colors[0] throws if every colour other than Unknown is already used.
         /// </summary>
         internal Seat AddNewSeat()
         {
@@ -2226,8 +2223,7 @@ namespace Ralvitra.Client {
             if (players == null || players.Length == 0) return;
             foreach (var player in players)
             {
-                var localPlayer = player;
-                JoinPlayer(localPlayer.UserId, localPlayer.DisplayName, localPlayer.AvatarUri);
+                JoinPlayer(player.UserId, player.DisplayName, player.AvatarUri);
             }
         }
 

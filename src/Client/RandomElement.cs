@@ -38,8 +38,7 @@ namespace Ralvitra.Client
             // Only the first listed element id is used; with an empty list the lookup searches for
             // the default id.
             var randomelementId = Manifest.RandomElementInfo.ElementIds.FirstOrDefault();
-            var manifest = Model.SetupElementsInfo.FirstOrDefault(e => e.ElementId == randomelementId);
-            return manifest;
+            return Model.SetupElementsInfo.FirstOrDefault(e => e.ElementId == randomelementId);
         }
     }
 }

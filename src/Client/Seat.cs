@@ -157,7 +157,7 @@ namespace Ralvitra.Client
         /// </summary>
         public bool TransferToSeat(Seat target, params Element[] elements)
         {
-            if (!(elements != null && Model != null && target != null) || !IsAbleToTransfer())
+            if (elements == null || Model == null || target == null || !IsAbleToTransfer())
                 return false;
 
             if (elements.Length == 0)
@@ -179,7 +179,7 @@ namespace Ralvitra.Client
 
         public bool TransferToTable(params Element[] elements)
         {
-            if (!(elements != null && Model != null && elements.Length != 0) || !IsAbleToTransfer())
+            if (elements == null || Model == null || elements.Length == 0 || !IsAbleToTransfer())
                 return false;
 
             var extraEl = elements.Except(_elements).ToArray();
@@ -195,7 +195,7 @@ namespace Ralvitra.Client
 
         public bool StartTransferToTable(params Element[] elements)
         {
-            if (!(elements != null && Model != null && elements.Length != 0) || !IsAbleToTransfer())
+            if (elements == null || Model == null || elements.Length == 0 || !IsAbleToTransfer())
                 return false;
 
             var extraEl = elements.Except(_elements).ToArray();

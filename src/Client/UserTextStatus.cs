@@ -132,7 +132,7 @@ namespace Ralvitra.Client
             if (statuses == null)
                 return;
 
-            var afkStatus = statuses.FirstOrDefault(e => e.Idx == 2);
+            var afkStatus = statuses.FirstOrDefault(e => e.Idx == (int)SystemStatus.AFK);
 
             if (afkStatus == null)
                 return;
@@ -148,7 +148,7 @@ namespace Ralvitra.Client
                 return;
 
             // Restores only when the current status is AFK, system index 2.
-            if (curStatus.Type != TextStatusType.System || curStatus.Idx != 2)
+            if (curStatus.Type != TextStatusType.System || curStatus.Idx != (int)SystemStatus.AFK)
                 return;
 
             Set(PreviousStatus);
@@ -201,7 +201,7 @@ namespace Ralvitra.Client
         public void Set(TextStatus status)
         {
             // AFK is never stored as previous, so SetLastStatus returns to the status before it.
-            if (status != null && ( status.Type != TextStatusType.System || status.Idx != 2 )) //save status prev for AFK
+            if (status != null && ( status.Type != TextStatusType.System || status.Idx != (int)SystemStatus.AFK )) //save status prev for AFK
                 PreviousStatus = status;
             new SetTextStatusAction(Seat, status).Execute();
         }

@@ -18,19 +18,17 @@ namespace Ralvitra.Client.Extensions
         /// </summary>
         public static IWebClient Login(string login, string password, object tag = null)
         {
-            IWebClient wc = WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "auth/credentials?sessionType=" + SessionType.Client,
+            return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "auth/credentials?sessionType=" + SessionType.Client,
                 new { login = login, password = password },
                 tag);
-            return wc;
         }
 
         public static IWebClient CreateDemoLogin(object tag = null)
         {
             // Posts with no body; the server creates the demo account.
-            IWebClient wc = WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "users/registerdemo",
+            return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "users/registerdemo",
                 null, 
                 tag);
-            return wc;
         }
 
         /// <summary>

@@ -42,7 +42,7 @@ namespace Ralvitra.Client.Actions
 				{
 					// Decks with no cards are left out of the saved elements; all other elements
 					// are always included.
-					if (! (deck.DeckState != null && deck.DeckState.Elements != null) || 
+					if (deck.DeckState == null || deck.DeckState.Elements == null || 
 						deck.DeckState.Elements.Length == 0) 
 					{
 						continue;

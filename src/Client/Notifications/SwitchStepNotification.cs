@@ -17,7 +17,7 @@ namespace Ralvitra.Client.Notifications
         protected override void OnNotificationAccepted(Model model, Player player, IDictionary data)
         {
             // A player without a seat is ignored, as is a missing turn state.
-            if (!(model != null && player != null) || player.Seat == null)
+            if (model == null || player == null || player.Seat == null)
                 return;
 
             if (data == null || data.Count == 0)

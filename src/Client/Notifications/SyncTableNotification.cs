@@ -89,7 +89,7 @@ namespace Ralvitra.Client.Notifications
         /// </summary>
         public void Notify(Model model, ICollection<Element> elements)
         {
-            if(!(model != null && elements != null) || elements.Count == 0)
+            if(model == null || elements == null || elements.Count == 0)
                 return;
 
             if (model.Connection != null)

@@ -16,7 +16,7 @@ namespace Ralvitra.Client.Notifications
 
         public void Handle(Model model, Player player, IDictionary data)
         {
-            if (!(model != null && data != null) || !data.Contains(ParameterCode.TableSettings))
+            if (model == null || data == null || !data.Contains(ParameterCode.TableSettings))
                 return;
 
             var settingsData = data[ParameterCode.TableSettings] as string;

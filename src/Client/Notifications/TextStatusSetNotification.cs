@@ -16,7 +16,7 @@ namespace Ralvitra.Client.Notifications
 
         public void Handle(Model model, Player player, IDictionary data)
         {
-            if (!(model != null && player != null) || player.Seat == null)
+            if (model == null || player == null || player.Seat == null)
                 return;
 
             if (data == null || data.Count == 0)

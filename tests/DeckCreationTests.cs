@@ -7,7 +7,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Job 24: a deck made of loose cards gets its real id through the master round trip.
+    /// A deck made of loose cards gets its real id through the master round trip.
     /// </summary>
     public class DeckCreationTests : StandTest
     {

@@ -7,7 +7,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Jobs 25 and 26: decks and bags on a game table.
+    /// Decks and bags on a game table.
     /// </summary>
     public class DeckTests : StandTest
     {

@@ -8,7 +8,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Jobs 12 to 23: what a player does to the elements of a game table.
+    /// What a player does to the elements of a game table.
     /// </summary>
     public class ElementTests : StandTest
     {

@@ -9,7 +9,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Jobs 1 to 10: loading and the session, against the stand-in web API.
+    /// Loading and the session, against the stand-in web API.
     /// </summary>
     public class LoadingTests : StandTest
     {

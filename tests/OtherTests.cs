@@ -10,7 +10,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Jobs 37, 39, 41 and 43: chat, bug reports, menus and the host's web helpers.
+    /// Chat, bug reports, menus and the host's web helpers.
     /// </summary>
     public class OtherTests : StandTest
     {

@@ -8,7 +8,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Jobs 34 and 35: the game party and its scores.
+    /// The game party and its scores.
     /// </summary>
     public class PartyTests : StandTest
     {

@@ -10,7 +10,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Job 42: each notification a local job sends, handed to a peer's handlers, leaves the peer's
+    /// Each notification a local action sends, handed to a peer's handlers, leaves the peer's
     /// table as the sender's.
     /// </summary>
     public class PeerTests : StandTest
@@ -43,12 +43,12 @@ namespace Ralvitra.Client.Tests
         }
 
         /// <summary>
-        /// Runs a local job and waits until it sent its notification.
+        /// Runs a local action and waits until it sent its notification.
         /// </summary>
-        private static void Sent(NotificationCode code, Action job)
+        private static void Sent(NotificationCode code, Action step)
         {
             var count = CapturingConnection.Count;
-            job();
+            step();
             Assert.True(Stand.Pump(() => CapturingConnection.Since(count).Any(s => s.Key == (byte)code), 10000), code + " was not sent");
         }
 

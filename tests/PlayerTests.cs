@@ -9,7 +9,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Jobs 27 to 33 and 38: seats, players, cameras, statuses, the host and friends.
+    /// Seats, players, cameras, statuses, the host and friends.
     /// </summary>
     public class PlayerTests : StandTest
     {

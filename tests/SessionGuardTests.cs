@@ -5,7 +5,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Job 11: the session guards fire on the stand-in's 401 and 550 answers.
+    /// The session guards fire on the stand-in's 401 and 550 answers.
     /// </summary>
     public class SessionGuardTests : StandTest
     {

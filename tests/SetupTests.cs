@@ -7,7 +7,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Job 40: the setup editor saves what a later load gives back.
+    /// The setup editor saves what a later load gives back.
     /// </summary>
     public class SetupTests : StandTest
     {

@@ -7,7 +7,7 @@ using static Ralvitra.Client.Model;
 namespace Ralvitra.Client.Tests
 {
     /// <summary>
-    /// Job 36: turns and steps.
+    /// Turns and steps.
     /// </summary>
     public class TurnTests : StandTest
     {

@@ -3194,7 +3194,7 @@ namespace Ralvitra.Client {
             private void CreateElement_OnError(object sender, EventArgs e) {
                 var client = sender as IWebClient;
 
-                Config.Instance.Log.Error(string.Format("Failed to create new deck Id."), client.Error);
+                Config.Instance.Log.Error("Failed to create new deck Id.", client.Error);
             }
 
             private class ApiResponse {
@@ -3389,7 +3389,7 @@ namespace Ralvitra.Client {
             private void CreateElement_OnError(object sender, EventArgs e) {
                 var client = sender as IWebClient;
 
-                Config.Instance.Log.Error(string.Format("Failed to create new deck Id."), client.Error);
+                Config.Instance.Log.Error("Failed to create new deck Id.", client.Error);
             }
 
             private class ApiResponse {

@@ -32,7 +32,7 @@ namespace Ralvitra.Client.Actions
 		private void DeselectElement_OnError(object sender, EventArgs e)
 		{
 			IWebClient client = (IWebClient)sender;
-			Config.Instance.Log.Error( string.Format("DeselectAllElementsAction. Failed to deselect elements."), client.Error);
+			Config.Instance.Log.Error("DeselectAllElementsAction. Failed to deselect elements.", client.Error);
 		}
 	}
 }

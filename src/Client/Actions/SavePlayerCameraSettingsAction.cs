@@ -39,12 +39,11 @@ namespace Ralvitra.Client.Actions
 			if (_player.Model == null || !_player.Model.ContentId.HasValue)
 				return;
 				
-            CameraSettings[] presets;
 	        // An index outside the existing array is dropped silently; the array is never grown.
 	        if(_player.CameraPresets == null || _player.CameraPresets.Length <= _presetIndex || _presetIndex < 0)
 				return;
 
-	        presets = _player.CameraPresets;
+	        var presets = _player.CameraPresets;
 	        presets[_presetIndex] = _settings;
 	        
 			// Demo mode only notifies, with no server call. Modes not listed here keep the local

@@ -32,7 +32,7 @@ namespace Ralvitra.Client.Actions
         {
 			// The checks are ordered so that Model and Setup are known to be non-null before Mode
 			// is read.
-			if (! (_seat.Model != null && _seat.Model.Setup != null) || _seat.Model.Mode != ModelMode.Setup)
+			if (_seat.Model == null || _seat.Model.Setup == null || _seat.Model.Mode != ModelMode.Setup)
 				return;
 
 			// The local value is set before the call and is not rolled back on error.

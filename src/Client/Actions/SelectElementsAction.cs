@@ -26,7 +26,7 @@ namespace Ralvitra.Client.Actions
 		{
 			var model = Model.Instance;
 			// Nothing happens if the model refuses interaction or the list is empty.
-			if (! (model != null && model.AbleInteract()) || _elements.Length == 0) return;
+			if (model == null || !model.AbleInteract() || _elements.Length == 0) return;
 			
 			_player = model.CurrentPlayer;
 			// This holds one previous owner per element, at the same index as the element.
@@ -60,7 +60,7 @@ namespace Ralvitra.Client.Actions
 			if (model == null) return;
 
 			var webCall = (IWebClient)sender;
-			Config.Instance.Log.Error(string.Format("Failed to select elements."), webCall.Error);
+			Config.Instance.Log.Error("Failed to select elements.", webCall.Error);
 
 			var minCount = Math.Min(_elements.Length, _prevSelectedBy.Length);
 			for (var i = minCount - 1; i >= 0; i--)

@@ -18,7 +18,7 @@ namespace Ralvitra.Client.Actions
 			if (!_deck.AbleInteract()) return;
 
             // A missing or empty card list means there is nothing to shuffle.
-            if (!(_deck.DeckState != null && _deck.DeckState.Elements != null) || _deck.DeckState.Elements.Length == 0) return;
+            if (_deck.DeckState == null || _deck.DeckState.Elements == null || _deck.DeckState.Elements.Length == 0) return;
             _deck.DeckState.Elements.Shuffle();
 
             // The save comes before the events so that listeners see state that has already been

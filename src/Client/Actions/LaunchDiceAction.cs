@@ -2,7 +2,7 @@ using System;
 using Ralvitra.Services.Model;
 using Ralvitra.Client.Extensions;
 using Ralvitra.Client.Notifications;
-using Models = Ralvitra.Client.Model;
+using Model = Ralvitra.Client.Model;
 
 namespace Ralvitra.Client.Actions
 {
@@ -32,7 +32,7 @@ namespace Ralvitra.Client.Actions
             // Saved before overwriting so the error handler can restore it.
             _prevBottomFace = _element.State.BottomFace;
             _element.State.BottomFace = _newBottomFace;
-            EventManager.Instance.Raise(new Models.Events.DiceLaunchedEvent(_element, _element.Model.CurrentPlayer));
+            EventManager.Instance.Raise(new Model.Events.DiceLaunchedEvent(_element, _element.Model.CurrentPlayer));
             Notify();
             // Only game modes persist the face, and temporary elements never go to the server.
             if ((_element.Model.Mode == ModelMode.Game || _element.Model.Mode == ModelMode.DemoGame) && !_element.IsTemporarly)
@@ -78,7 +78,7 @@ namespace Ralvitra.Client.Actions
             if (_element.State.BottomFace != _prevBottomFace)
             {
                 _element.State.BottomFace = _prevBottomFace;
-                EventManager.Instance.Queue(new Models.Events.ElementFlippedEvent(_element, _element.Model.CurrentPlayer));
+                EventManager.Instance.Queue(new Model.Events.ElementFlippedEvent(_element, _element.Model.CurrentPlayer));
                 NotifyRevertFace();
             }
         }

@@ -41,18 +41,18 @@ namespace Ralvitra.Client.Actions
 			TextStatusSetNotification.Instance.Notify(_seat, _status);
 
 			var webCall = ApiExtension.SetTextStatus(_seat.Model.ContentId.Value, _seat.PositionNo, _status.Type, _status.Idx, _status.Text);
-			webCall.OnComplete += ChangeColor_OnComplete;
-			webCall.OnError += ChangeColor_OnError;
+			webCall.OnComplete += SetTextStatus_OnComplete;
+			webCall.OnError += SetTextStatus_OnError;
 			webCall.Execute();
 		}
 
-		private void ChangeColor_OnError(object sender, EventArgs e)
+		private void SetTextStatus_OnError(object sender, EventArgs e)
 		{
 			var webCall = (IWebClient)sender;
 			Config.Instance.Log.Error(string.Format("Failed to set text status with Api. Seat: '{0}'.", this._seat.PositionNo), webCall.Error);
 		}
 
-		private void ChangeColor_OnComplete(object sender, EventArgs e)
+		private void SetTextStatus_OnComplete(object sender, EventArgs e)
 		{
 			var webCall = (IWebClient)sender;
 

@@ -1930,10 +1930,10 @@ namespace Ralvitra.Client {
         {
             if (seats == null) seats = new GameTableSeat[0];
 
-            // Despite its name, this list starts with all incoming seats. Each seat that matches
-            // an existing local seat is taken out, so whatever is left is the set of seats to add.
-            var seatsToRemove = seats.ToList();
-            seatsToRemove.Sort((seat1, seat2) => seat1.Position.CompareTo(seat2.Position));
+            // This list starts with all incoming seats. Each seat that matches an existing local
+            // seat is taken out, so whatever is left is the set of seats to add.
+            var seatsToAdd = seats.ToList();
+            seatsToAdd.Sort((seat1, seat2) => seat1.Position.CompareTo(seat2.Position));
 
             // The loop walks backwards so RemoveAt(i) does not shift seats that have not been
             // visited yet.
@@ -1959,11 +1959,11 @@ namespace Ralvitra.Client {
                     modelSeat.CameraPresets = seat.Cameras;
                     modelSeat.TurnTimeTotal = seat.TurnTimeTotal;
 
-                    seatsToRemove.Remove(seat);
+                    seatsToAdd.Remove(seat);
                 }
             }
 
-            foreach (var seat in seatsToRemove)
+            foreach (var seat in seatsToAdd)
             {
                 AddSeat(
                     seat.Position, 
@@ -2704,8 +2704,8 @@ namespace Ralvitra.Client {
                         {
                             foreach (var seat in _model.Seats)
                             {
-                                var localSeat = response.Seats.FirstOrDefault(s => s.Position == seat.PositionNo);
-                                if (localSeat != null) seat.AddElementsInternal(localSeat.Elements);
+                                var seatState = response.Seats.FirstOrDefault(s => s.Position == seat.PositionNo);
+                                if (seatState != null) seat.AddElementsInternal(seatState.Elements);
                             }
                         }
                     }
@@ -2758,7 +2758,7 @@ namespace Ralvitra.Client {
             private readonly bool _sendModelLoaded;
             private readonly int _temporarlyModelId;
 
-            private int? _modelPerisistentId;
+            private int? _modelPersistentId;
 
             public LoadElementAction(Model model, long elementId, int temporarlyModelId, Vector3 position, Vector3 rotation, bool sendNotification, bool sendModelLoaded)
             {
@@ -2788,7 +2788,7 @@ namespace Ralvitra.Client {
                         return;
                     }
 
-                    _modelPerisistentId = _temporarlyModelId;
+                    _modelPersistentId = _temporarlyModelId;
                 }
 
                 LoadElement();
@@ -2916,7 +2916,7 @@ namespace Ralvitra.Client {
                                 response.Manifest.FirstOrDefault(m => m.ElementId == resource.ElementId);
                             var frontMagneticPoints = Utils.GetMagneticPoints(fullManifest);
                             addedElement = _model.AddByResource(resource, _temporarlyModelId, _model.CurrentPlayer, element => {
-                                if (_modelPerisistentId.HasValue) element.Id = _modelPerisistentId.Value;
+                                if (_modelPersistentId.HasValue) element.Id = _modelPersistentId.Value;
                                 if (_position != null) element.State.Position = _position.OptimizeAccuracy();
                                 if (_rotation != null) element.State.Rotation = _rotation.OptimizeAccuracy();
                                 if (frontMagneticPoints != null) element.MagneticPoints = frontMagneticPoints;
@@ -3009,8 +3009,8 @@ namespace Ralvitra.Client {
                 var response = client.Result<ApiResponseCreateId>();
                 if (response != null)
                 {
-                    _modelPerisistentId = response.Id;
-                    Config.Instance.Log.DebugFormat("Created new setup element. Id: '{0}', ElementId: '{1}'", _modelPerisistentId, _elementId);
+                    _modelPersistentId = response.Id;
+                    Config.Instance.Log.DebugFormat("Created new setup element. Id: '{0}', ElementId: '{1}'", _modelPersistentId, _elementId);
 
                     LoadElement();
                 }

@@ -41,7 +41,7 @@ namespace Ralvitra.Client.Extensions
             // URL may hold a double slash if ApiUrl ends in one.
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "/users/current/session/ping",
                                                   new { Mode = Model.Instance.Mode,
-                                                        @ContentId = Model.Instance.ContentId.HasValue ? Model.Instance.ContentId.Value : 0 },
+                                                        ContentId = Model.Instance.ContentId.HasValue ? Model.Instance.ContentId.Value : 0 },
                                                   tag);
         }
 
@@ -52,7 +52,7 @@ namespace Ralvitra.Client.Extensions
         {
             return WebClientFactory.Instance.Post(Config.Instance.ApiUrl + "/users/current/session/close",
                                                   new { Mode = Model.Instance.Mode,
-                                                        @ContentId = Model.Instance.ContentId.HasValue ? Model.Instance.ContentId.Value : 0 },
+                                                        ContentId = Model.Instance.ContentId.HasValue ? Model.Instance.ContentId.Value : 0 },
                                                   tag);
         }
 

@@ -46,8 +46,8 @@ namespace Ralvitra.Client
         {
             var result = 0f;
             // For an empty Points array the radius stays 0.
-            foreach (var point in Points.Select(p => Vector2.Distance(p, Center)))
-                result = Math.Max(result, point);
+            foreach (var distance in Points.Select(p => Vector2.Distance(p, Center)))
+                result = Math.Max(result, distance);
             return result;
         }
 
@@ -106,11 +106,11 @@ namespace Ralvitra.Client
         /// <returns>The length of the cross product.</returns>
         protected static float CrossProductLength(float Ax, float Ay, float Bx, float By, float Cx, float Cy)
         {
-            float AB_Cross = Ax - Bx;
-            float AB_Cay = Ay - By;
-            float CB_Cross = Cx - Bx;
-            float CB_Cay = Cy - By;
-            return AB_Cross * CB_Cay - AB_Cay * CB_Cross;
+            float BAx = Ax - Bx;
+            float BAy = Ay - By;
+            float BCx = Cx - Bx;
+            float BCy = Cy - By;
+            return BAx * BCy - BAy * BCx;
         }
 
         /// <summary>
@@ -125,12 +125,12 @@ namespace Ralvitra.Client
         /// <returns>Dot product.</returns>
         protected static float DotProduct(float Ax, float Ay, float Bx, float By, float Cx, float Cy)
         {
-            float AB_Cross = Ax - Bx;
-            float AB_Cay = Ay - By;
-            float CB_Cross = Cx - Bx;
-            float CB_Cay = Cy - By;
+            float BAx = Ax - Bx;
+            float BAy = Ay - By;
+            float BCx = Cx - Bx;
+            float BCy = Cy - By;
 
-            return AB_Cross * CB_Cross + AB_Cay * CB_Cay;
+            return BAx * BCx + BAy * BCy;
         }
     }
 }

@@ -55,8 +55,7 @@ namespace Ralvitra.Client.Actions
         private Model.ChatMessage[] Adapt(System.Collections.Generic.IEnumerable<ApiExtension.ChatMessage> messages)
         {
             // Messages are reversed, so the order handed on is the opposite of the order received.
-            var modelMessages = messages.Select(chatMessage => new Model.ChatMessage(chatMessage.UserDisplayName, chatMessage.Color, chatMessage.Message, chatMessage.TimestampUtc, chatMessage.EntryType)).Reverse().ToArray();
-            return modelMessages;
+            return messages.Select(chatMessage => new Model.ChatMessage(chatMessage.UserDisplayName, chatMessage.Color, chatMessage.Message, chatMessage.TimestampUtc, chatMessage.EntryType)).Reverse().ToArray();
         }
 
         private void LoadChatLog_OnError(object sender, EventArgs e)

@@ -147,7 +147,7 @@ namespace Ralvitra.Client
 
             // Fails when the player lacks control or when elements is null or empty. Pushed
             // elements are then deselected.
-            if (!(AbleForControl() && elements != null) || elements.Length == 0)
+            if (!AbleForControl() || elements == null || elements.Length == 0)
             {
                 return false;
             }

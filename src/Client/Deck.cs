@@ -217,7 +217,7 @@ namespace Ralvitra.Client
         {
             // The per-card check runs in the play modes, Game, Demo and DemoGame; Setup and Preview
             // skip it and always allow shuffling.
-            if (!(Model.Mode != Services.Model.ModelMode.Demo && Model.Mode != Services.Model.ModelMode.DemoGame) || Model.Mode == Services.Model.ModelMode.Game)
+            if (Model.Mode == Services.Model.ModelMode.Demo || Model.Mode == Services.Model.ModelMode.DemoGame || Model.Mode == Services.Model.ModelMode.Game)
             {
                 var elements = LoadElementsCache();
                 return !elements.Any(e => !e.Behaviour.DeckBehaviour.AllowShuffle);
@@ -301,7 +301,7 @@ namespace Ralvitra.Client
         public bool Push(params Element[] elements)
         {
             // Null or empty input is refused before any action runs.
-            if (!(AllowInteract() && elements != null) || elements.Length == 0)
+            if (!AllowInteract() || elements == null || elements.Length == 0)
                 return false;
 
             new PushElementsToDeckAction(this, elements, false).Execute();
@@ -314,7 +314,7 @@ namespace Ralvitra.Client
 
         public bool PushToBack(params Element[] elements)
         {
-            if (!(AllowInteract() && elements != null) || elements.Length == 0)
+            if (!AllowInteract() || elements == null || elements.Length == 0)
                 return false;
 
             new PushElementsToDeckAction(this, elements, true).Execute();

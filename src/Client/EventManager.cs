@@ -136,7 +136,7 @@ namespace Ralvitra.Client
                 // A failing processor is logged and does not stop the remaining processors.
                 try
                 {
-                    var result = processor.Process(evnt);
+                    processor.Process(evnt);
                 }
                 catch (Exception ex)
                 {

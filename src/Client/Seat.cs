@@ -142,7 +142,7 @@ namespace Ralvitra.Client
 
             // Reference or Equals comparison via List.Contains; duplicates inside the argument
             // itself are not removed here.
-            var validElements = (from e in elements select e).Where(e => !_elements.Contains(e)).ToArray();
+            var validElements = elements.Where(e => !_elements.Contains(e)).ToArray();
 
             if (validElements.Length == 0)
                 return false;

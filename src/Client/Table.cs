@@ -39,7 +39,7 @@ namespace Ralvitra.Client
         public override string StateToString()
         {
             // Position and rotation are rounded to 3 decimals to keep the serialized string short.
-            var result = Config.Instance.JsonConverter.From(new
+            return Config.Instance.JsonConverter.From(new
             {
                 BottomFace = TableState.BottomFace,
                 Locked = TableState.Locked,
@@ -47,8 +47,6 @@ namespace Ralvitra.Client
                 Rotation = State.Rotation.OptimizeAccuracy(3),
                 Scale = TableState.Scale
             });
-
-            return result;
         }
 
         public override void StateFromString(string state)

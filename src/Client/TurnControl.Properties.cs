@@ -182,7 +182,7 @@ namespace Ralvitra.Client
                 return;
 
             // Marks the seat with system status index 1 before handing the turn on.
-            seat.UserTextStatus.Set(new TextStatus { Type = TextStatusType.System, Idx = 1 });
+            seat.UserTextStatus.Set(new TextStatus { Type = TextStatusType.System, Idx = (int)SystemStatus.Pass });
             EndTurn();
         }
 

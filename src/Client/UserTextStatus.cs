@@ -26,7 +26,7 @@ namespace Ralvitra.Client
 
         public bool HasStatus
         {
-            get { return Current != null && Current.Type != 0; }
+            get { return Current != null && Current.Type != TextStatusType.Unknown; }
         }
 
         public TextStatus Current { get; internal set; }
@@ -51,7 +51,7 @@ namespace Ralvitra.Client
         public void Init(TextStatus currentStatus, string[] userHistory)
         { 
             Current = null;
-            if (currentStatus != null && currentStatus.Type != 0)
+            if (currentStatus != null && currentStatus.Type != TextStatusType.Unknown)
                 Current = currentStatus;
             
             UserHistory = userHistory;

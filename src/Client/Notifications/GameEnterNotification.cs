@@ -27,12 +27,12 @@ namespace Ralvitra.Client.Notifications
             }
         }
 
-        public void Notify(int playersIds, Model model)
+        public void Notify(int playerId, Model model)
         {
             if (model != null && model.Connection != null)
             {
                 var list = new Hashtable(1);
-                list[SenderPlayerIdKey] = playersIds;
+                list[SenderPlayerIdKey] = playerId;
 
                 model.Connection.Notify((byte)Notification, list, true, false);
             }

@@ -30,8 +30,8 @@ namespace Ralvitra.Client.Notifications
             if (data == null || data.Count == 0)
                 return;
 
-            var deckId = (int)data[Notifications.ParameterCodes.ElementId];
-            var container = model.ElementById<ContainerBase>(deckId);
+            var containerId = (int)data[Notifications.ParameterCodes.ElementId];
+            var container = model.ElementById<ContainerBase>(containerId);
             if (container == null)
                 return;
 

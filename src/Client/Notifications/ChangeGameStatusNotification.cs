@@ -77,7 +77,7 @@ namespace Ralvitra.Client.Notifications
 				case GamePartyStatus.Finished:						
 					// Reduces to: the party is Finished, ReadyCheck or Awaiting. Those transitions
 					// reload the whole model instead of patching the status in place.
-					if (!(party.Status != GamePartyStatus.Finished && party.Status != GamePartyStatus.ReadyCheck) || party.Status == GamePartyStatus.Awaiting)
+					if (party.Status == GamePartyStatus.Finished || party.Status == GamePartyStatus.ReadyCheck || party.Status == GamePartyStatus.Awaiting)
 					{
 						model.Reload();
 						return;

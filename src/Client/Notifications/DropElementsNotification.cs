@@ -72,8 +72,7 @@ namespace Ralvitra.Client.Notifications
                     elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z })
                     .ToArray();
 
-                var item = elements[0];
-                list[SenderPlayerIdKey] = item.LastControlledPlayer;
+                list[SenderPlayerIdKey] = elements[0].LastControlledPlayer;
 
                 model.Connection.Notify((byte)Notification, list, true, false);
             }

@@ -88,7 +88,7 @@ namespace Ralvitra.Client.Notifications
                         EventManager.Instance.Queue(new SeatGoToCameraEvent(seat));
                 }
                 else
-                EventManager.Instance.Queue(new SeatGoToCameraEvent(seat));
+                    EventManager.Instance.Queue(new SeatGoToCameraEvent(seat));
 
                 EventManager.Instance.Queue(new SystemNotificationEvent(SystemNotificationCode.PlayerTookSeat, seat));
             }

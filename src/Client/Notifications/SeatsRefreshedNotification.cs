@@ -49,7 +49,7 @@ namespace Ralvitra.Client.Notifications
             var memorySeats = model.Seats.ToArray();
             if (positions.Length < memorySeats.Length)
             {
-                var maxPosition = positions.Max(p => p);
+                var maxPosition = positions.Max();
                 var toDelete = memorySeats.Where(s => s.PositionNo > maxPosition);
                 foreach (var seat in toDelete)
                     model.RemoveSeat(seat);

@@ -23,7 +23,7 @@ namespace Ralvitra.Client.Notifications
             if (data == null || data.Count == 0)
                 return;
 
-           if (model.TurnControl == null || model.TurnControl.State == null)
+            if (model.TurnControl == null || model.TurnControl.State == null)
                return;
 
             #region Read data

@@ -27,7 +27,7 @@ namespace Ralvitra.Client.Notifications
             var elementIds = (int[])data[ParameterCode.ElementIds];
             var positionsData = (float[])data[ParameterCode.ElementPositionData];
             var rotationsData = (float[])data[ParameterCode.ElementRotationData];
-           #endregion
+            #endregion
            
             for (int i = 0; i < elementIds.Length; i++)
             {
@@ -67,13 +67,13 @@ namespace Ralvitra.Client.Notifications
             {
                 if (model.Connection != null)
                 {
-                        var input = new Hashtable(3);
+                    var input = new Hashtable(3);
                    
-                        input[ParameterCode.ElementIds] = elements.Select(e => e.Id).ToArray();
-                        input[ParameterCode.ElementPositionData] = elements.SelectMany(e => new[] { e.State.Position.X, e.State.Position.Y, e.State.Position.Z }).ToArray();
-                        input[ParameterCode.ElementRotationData] = elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z }).ToArray();
+                    input[ParameterCode.ElementIds] = elements.Select(e => e.Id).ToArray();
+                    input[ParameterCode.ElementPositionData] = elements.SelectMany(e => new[] { e.State.Position.X, e.State.Position.Y, e.State.Position.Z }).ToArray();
+                    input[ParameterCode.ElementRotationData] = elements.SelectMany(e => new[] { e.State.Rotation.X, e.State.Rotation.Y, e.State.Rotation.Z }).ToArray();
 
-                        model.Connection.Notify((byte)Notification, input, true, false);
+                    model.Connection.Notify((byte)Notification, input, true, false);
                 }
             }
         }

@@ -2498,7 +2498,7 @@ namespace Ralvitra.Client {
             public void Execute() {
                 // The flag is computed before a connection is created. Only a connection that
                 // already existed is restarted on Model.Loaded, through StartConnectionProcessor.
-                EventManager.Instance.Subscribe(new GameConnectionChangedProcessor(_contentAction, _model.Connection != null), "GameConnection.State.Changed");
+                EventManager.Instance.Subscribe(new GameConnectionChangedProcessor(_contentAction, _model.Connection != null), Events.GameConnectionStateChanged);
 
                 if (_model.Connection == null) _model.Connection = Config.Instance.ConnectionFactory.Create(_model);
                 _model.StateProvider = Config.Instance.StateProviderFactory.Create(_model, Config.Instance);
@@ -2537,7 +2537,7 @@ namespace Ralvitra.Client {
                     {
                         EventManager.Instance.Unsubscribe(this);
 
-                        if (_startConnectionOnLoaded) EventManager.Instance.Subscribe(new StartConnectionProcessor(), "Model.Loaded");
+                        if (_startConnectionOnLoaded) EventManager.Instance.Subscribe(new StartConnectionProcessor(), Events.ModelLoaded);
 
                         Config.Instance.Log.DebugFormat("GameConnectionChangedProcessor->Process: executing model action: '{0}'", _action);
                         if (_action != null) _action.Execute();

@@ -66,7 +66,7 @@ namespace Ralvitra.Client.Actions
 		{
 			// A demo game restarts in two steps: finish the party, then start a new one once the
 			// status reaches Finished.
-			EventManager.Instance.Subscribe(new GameStatusChangedProcessor(new StartGamePartyAction(_model, TableId)), "Model.Game.Status.Changed");
+			EventManager.Instance.Subscribe(new GameStatusChangedProcessor(new StartGamePartyAction(_model, TableId)), Model.Events.GameStatusChanged);
 			new ConfirmFinishGamePartyAction(_model, TableId).Execute();
 		}
 		

@@ -158,13 +158,11 @@ namespace Ralvitra.Client.Actions
                         continue;
                     }
 
-                    var localElement = element;
-                    var localState = localElement.Properties;
-                    _model.AddByResource(manifest, localElement.GameSetupElementId, _model.CurrentPlayer,
+                    _model.AddByResource(manifest, element.GameSetupElementId, _model.CurrentPlayer,
                         a =>
                         {
-                            a.Id = localElement.GameSetupElementId;
-                            a.StateFromString(localState);
+                            a.Id = element.GameSetupElementId;
+                            a.StateFromString(element.Properties);
 
                             a.MagneticPoints = Utils.GetMagneticPoints(a.Manifest);
                             BehaviourInfo behaviourInfo;
@@ -183,12 +181,11 @@ namespace Ralvitra.Client.Actions
                         if (manifest == null)
                             continue;
 
-                        var localElement = element;
-                        _model.AddByResource(manifest, localElement.GameSetupElementId, _model.CurrentPlayer,
+                        _model.AddByResource(manifest, element.GameSetupElementId, _model.CurrentPlayer,
                                             a =>
                                             {
-                                                a.Id = localElement.GameSetupElementId;
-                                                a.StateFromString(localElement.Properties);
+                                                a.Id = element.GameSetupElementId;
+                                                a.StateFromString(element.Properties);
                                                 a.MagneticPoints = Utils.GetMagneticPoints(a.Manifest);
                                                 BehaviourInfo behaviourInfo;
                                                 if (elementsBehaviour.TryGetValue(a.Manifest.PublicElementId, out behaviourInfo)
@@ -206,12 +203,11 @@ namespace Ralvitra.Client.Actions
                         if (manifest == null)
                             continue;
 
-                        var localContainer = container;
-                        var resultContainer = _model.CreateByResource(manifest, localContainer.GameSetupElementId,
+                        var resultContainer = _model.CreateByResource(manifest, container.GameSetupElementId,
                                                                     a =>
                                                                     {
-                                                                        a.Id = localContainer.GameSetupElementId;
-                                                                        a.StateFromString(localContainer.Properties);
+                                                                        a.Id = container.GameSetupElementId;
+                                                                        a.StateFromString(container.Properties);
                                                                         BehaviourInfo behaviourInfo;
                                                                         if (elementsBehaviour.TryGetValue(a.Manifest.PublicElementId, out behaviourInfo) 
                                                                             && behaviourInfo != null)
@@ -254,12 +250,11 @@ namespace Ralvitra.Client.Actions
                         if (manifest == null)
                             continue;
 
-                        var localDeck = deck;
-                        var resultDeck = _model.CreateByResource(manifest, localDeck.GameSetupElementId,
+                        var resultDeck = _model.CreateByResource(manifest, deck.GameSetupElementId,
                                                                     a =>
                                                                     {
-                                                                        a.Id = localDeck.GameSetupElementId;
-                                                                        a.StateFromString(localDeck.Properties);
+                                                                        a.Id = deck.GameSetupElementId;
+                                                                        a.StateFromString(deck.Properties);
                                                                     }) as Deck;
                         if (resultDeck != null && resultDeck.DeckState != null && resultDeck.DeckState.Elements != null && resultDeck.DeckState.Elements.Length > 0)
                         {

@@ -2664,12 +2664,11 @@ namespace Ralvitra.Client {
                                 .FirstOrDefault(m => m.ElementId == element.ElementId);
                             if (manifest != null)
                             {
-                                var localElement = element;
                                 var frontMagneticPoints = Utils.GetMagneticPoints(manifest);
-                                _model.AddByResource(manifest, localElement.GameSetupElementId, _model.CurrentPlayer, modelElement =>
+                                _model.AddByResource(manifest, element.GameSetupElementId, _model.CurrentPlayer, modelElement =>
                                 {
-                                    modelElement.Id = localElement.GameSetupElementId;
-                                    modelElement.StateFromString(localElement.Properties);
+                                    modelElement.Id = element.GameSetupElementId;
+                                    modelElement.StateFromString(element.Properties);
                                     modelElement.MagneticPoints = frontMagneticPoints;
 
                                     BehaviourInfo currentElementBehaviour;

@@ -37,8 +37,8 @@ namespace Ralvitra.Client
 
             // Only the first listed element id is used; with an empty list the lookup searches for
             // the default id.
-            var randomelementId = Manifest.RandomElementInfo.ElementIds.FirstOrDefault();
-            return Model.SetupElementsInfo.FirstOrDefault(e => e.ElementId == randomelementId);
+            var randomElementId = Manifest.RandomElementInfo.ElementIds.FirstOrDefault();
+            return Model.SetupElementsInfo.FirstOrDefault(e => e.ElementId == randomElementId);
         }
     }
 }

@@ -2451,8 +2451,8 @@ namespace Ralvitra.Client {
             #endregion
 
             private void GetServerUrl_OnComplete(object sender, EventArgs e) {
-                var response = sender as IWebClient;
-                var result = response.Result<ApiResponse>();
+                var client = sender as IWebClient;
+                var result = client.Result<ApiResponse>();
                 // An empty server URL leaves the Photon address unchanged.
                 if (!string.IsNullOrEmpty(result.gameServerUrl))
                     Config.Instance.PhotonAddress = result.gameServerUrl;
@@ -2813,11 +2813,11 @@ namespace Ralvitra.Client {
 
             private void ElementById_OnComplete(object sender, EventArgs e)
             {
-                var result = sender as IWebClient;
+                var client = sender as IWebClient;
 
                 Config.Instance.Log.DebugFormat("Loading element: '{0}'", _elementId);
 
-                var response = result.Result<ApiResponse>();
+                var response = client.Result<ApiResponse>();
                 Element addedElement = null;
 
                 // Only the manifest entry for the requested element is turned into an element.
@@ -2836,7 +2836,7 @@ namespace Ralvitra.Client {
                             Config.Instance.Log.Error(
                                 string.Format(
                                     "Failed to create new setup element: element manifest is empty. ElementId: '{0}'",
-                                    _elementId), result.Error);
+                                    _elementId), client.Error);
                             EventManager.Instance.Queue(new Events.CreateSetupElementErrorEvent(_temporarlyModelId,
                                 _model.CurrentPlayer));
                             EventManager.Instance.Queue(

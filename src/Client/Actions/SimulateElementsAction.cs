@@ -51,7 +51,7 @@ namespace Ralvitra.Client.Actions
 
 		private void Save()
 		{
-		    // Each element that is not null adds three states: position, rotation and seat. For
+		    // Each element adds three states: position, rotation and seat. For
 		    // example, 2 elements give 6 entries.
 		    var count = _elements.Length;
             if ((_model.Mode == ModelMode.Game || _model.Mode == ModelMode.DemoGame) && _model.ContentId.HasValue)
@@ -62,8 +62,6 @@ namespace Ralvitra.Client.Actions
 				for (var i = 0; i < count; i++)
 			    {
 			        var element = _elements[i];
-					if (element == null) continue;
-					
 					states.Add(new ElementPartyState()
 					{
                         GameSetupElementId = element.Id,
